@@ -1,0 +1,306 @@
+namespace TorbeVel.ModelView
+{
+    using System;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
+    using System.Threading;
+    using System.Xml.Linq;
+    using System.Xml.Serialization;
+
+    using AbCommons.Helper;
+
+    using AbLog;
+
+    using JetBrains.Annotations;
+
+    using Model.Vo;
+
+    public class AbApiModel : INotifyPropertyChanged
+    {
+        private const string AbApiUrl = "https://api.vendor.example/api/";
+        private const string PhpFile = "/api.php";
+
+        private readonly WebClient _client;
+        private readonly InternetAvailableMonitor _monitor;
+        private UpdateParameterVo _settings;
+        private AbApiResponseVo _abApiResponseVo;
+        private double _progress;
+        private bool _isChckingForUpdates;
+        private bool _isDownloading;
+        private bool _isConnectionAvailable;
+        private bool _updateAvailable;
+
+        public string AbApiId { get; set; }
+
+        public bool UpdateAvailable
+        {
+            get { return _updateAvailable; }
+            set
+            {
+                if (value.Equals(_updateAvailable)) return;
+                _updateAvailable = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool IsConnectionAvailable
+        {
+            get { return _isConnectionAvailable; }
+            set
+            {
+                if (value.Equals(_isConnectionAvailable)) return;
+                _isConnectionAvailable = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public AbApiModel()
+        {
+            _monitor = new InternetAvailableMonitor();
+            _monitor.PropertyChanged += MonitorOnPropertyChanged;
+            _monitor.Start();
+
+            _client = new WebClient();
+            _client.UploadProgressChanged += ClientOnProgressChanged;
+            _client.DownloadProgressChanged += ClientOnProgressChanged;
+        }
+
+        private void MonitorOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
+        {
+            if (propertyChangedEventArgs.PropertyName != nameof(IsConnectionAvailable)) return;
+            IsConnectionAvailable = _monitor.IsConnectionAvailable;
+        }
+
+        private void ClientOnProgressChanged(object sender, ProgressChangedEventArgs eventArgs)
+        {
+            Progress = eventArgs.ProgressPercentage;
+        }
+
+        private System.Collections.Specialized.NameValueCollection GetParameter()
+        {
+            var parameter = new System.Collections.Specialized.NameValueCollection();
+            foreach (var propertyInfo in typeof (UpdateParameterVo).GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(item => item).ToArray())
+            {
+                if (propertyInfo.PropertyType != typeof (string)) continue;
+                var value = (string) propertyInfo.GetValue(UpdateParameter, null);
+                if (string.IsNullOrWhiteSpace(value)) continue;
+                parameter.Add(propertyInfo.Name, value);
+            }
+            return parameter;
+        }
+
+        public bool CheckForUpdates()
+        {
+            if (!_monitor.IsConnectionAvailable) return false;
+            if (IsChckingForUpdates) return false;
+            IsChckingForUpdates = true;
+            ThreadPool.QueueUserWorkItem(f =>
+            {
+                _client.UploadValuesCompleted -= ClientOnCheckForUpdatesCompleted;
+                _client.UploadValuesCompleted += ClientOnCheckForUpdatesCompleted;
+                _client.UploadValuesAsync(Uri, GetParameter());
+            });
+            return true;
+        }
+
+        private void ClientOnCheckForUpdatesCompleted(object sender, UploadValuesCompletedEventArgs eventArgs)
+        {
+            _client.UploadValuesCompleted -= ClientOnCheckForUpdatesCompleted;
+            XDocument xDocument = null;
+
+            try
+            {
+                using (var stream = new MemoryStream(eventArgs.Result))
+                {
+                    stream.Position = 0;
+                    try
+                    {
+                        xDocument = XDocument.Load(stream);
+                    }
+                    catch (Exception)
+                    {
+                        stream.Position = 0;
+                        var reader = new StreamReader(stream);
+                        Log.Instance.Debug($"Stream: {reader.ReadToEnd()}");
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            if (xDocument != null)
+            {
+                ProccesRespone(xDocument);
+                UpdateAvailable = AbApiResponseVo.Updates != null && (AbApiResponseVo.Updates.Major.IsAvailable || AbApiResponseVo.Updates.Minor.IsAvailable);
+            }
+            else
+            {
+                UpdateAvailable = false;
+            }
+
+            IsChckingForUpdates = false;
+        }
+
+        private void ProccesRespone(XDocument response)
+        {
+            if (response.Root == null) throw new ArgumentException();
+            var serializer = new XmlSerializer(typeof (AbApiResponseVo), new XmlRootAttribute("response"));
+            using (var xmlReader = response.Root.CreateReader())
+            {
+                var intResult = (AbApiResponseVo) serializer.Deserialize(xmlReader);
+                intResult.TimeStamp = DateTimeOffset.Now;
+                AbApiResponseVo = intResult;
+            }
+        }
+
+        public bool Update()
+        {
+            if (!_monitor.IsConnectionAvailable) return false;
+            if (AbApiResponseVo == null || AbApiResponseVo.Updates == null) return false;
+            var updates = AbApiResponseVo.Updates;
+            return UpdateToVersion(updates.Major) || UpdateToVersion(updates.Minor);
+        }
+
+        private bool UpdateToVersion(UpdateVo update)
+        {
+            if (update == null || !update.IsAvailable) return false;
+            if (!string.IsNullOrWhiteSpace(update.DownloadUrl))
+            {
+                var source = new Uri(update.DownloadUrl);
+                var name = update.DownloadUrl.Split('/').Last();
+                return DownloadUpdate(source, name);
+            }
+
+            if (!string.IsNullOrWhiteSpace(update.BrowseUrl))
+            {
+                return InternetHelper.OpenUrl(update.BrowseUrl);
+            }
+
+            if (!string.IsNullOrWhiteSpace(update.LoginUrl))
+            {
+                return InternetHelper.OpenUrl(update.LoginUrl);
+            }
+
+            return false;
+        }
+
+        private bool DownloadUpdate(Uri adress, string name)
+        {
+            if (_client.IsBusy) return false;
+            IsDownloading = true;
+            var tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", name);
+            _client.DownloadFileCompleted -= OnDownloadUpdateFileCompleted;
+            _client.DownloadFileCompleted += OnDownloadUpdateFileCompleted;
+            _client.DownloadProgressChanged -= ClientOnProgressChanged;
+            _client.DownloadProgressChanged += ClientOnProgressChanged;
+            _client.DownloadFileAsync(adress, tempPath, tempPath);
+            return true;
+        }
+
+        private void OnDownloadUpdateFileCompleted(object sender, AsyncCompletedEventArgs asyncCompletedEventArgs)
+        {
+            _client.DownloadFileCompleted -= OnDownloadUpdateFileCompleted;
+            _client.DownloadProgressChanged -= ClientOnProgressChanged;
+            IsDownloading = false;
+            var path = asyncCompletedEventArgs.UserState as string;
+            if (path != null)
+            {
+                StartNewSetup(path);
+            }
+        }
+
+        private void StartNewSetup(string path)
+        {
+            try
+            {
+                Process.Start(path);
+            }
+            catch (Exception exception)
+            {
+                Log.Instance.Fatal($"StartNewSetup: {exception}");
+            }
+        }
+
+        public UpdateParameterVo UpdateParameter
+        {
+            get { return _settings; }
+            set
+            {
+                if (Equals(value, _settings)) return;
+                _settings = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public AbApiResponseVo AbApiResponseVo
+        {
+            get
+            {
+                if (_abApiResponseVo == null) return null;
+                
+                if ((DateTimeOffset.Now - _abApiResponseVo.TimeStamp).TotalHours < 1)
+                {
+                    return _abApiResponseVo;
+                }
+
+                _abApiResponseVo = null;
+                return _abApiResponseVo;
+            }
+            set
+            {
+                if (Equals(value, _abApiResponseVo)) return;
+                _abApiResponseVo = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public double Progress
+        {
+            get { return _progress; }
+            set
+            {
+                if (value.Equals(_progress)) return;
+                _progress = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool IsDownloading
+        {
+            get { return _isDownloading; }
+            set
+            {
+                if (value.Equals(_isDownloading)) return;
+                _isDownloading = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool IsChckingForUpdates
+        {
+            get { return _isChckingForUpdates; }
+            set
+            {
+                if (value.Equals(_isChckingForUpdates)) return;
+                _isChckingForUpdates = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public Uri Uri => new Uri(AbApiUrl + AbApiId + PhpFile);
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        [NotifyPropertyChangedInvocator]
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

@@ -1,0 +1,95 @@
+namespace TorbeVel.ModelView
+{
+    using System;
+    using System.ComponentModel;
+    using System.Net;
+    using System.Net.NetworkInformation;
+    using System.Runtime.CompilerServices;
+    using System.Threading;
+
+    using JetBrains.Annotations;
+
+    public class InternetAvailableMonitor : INotifyPropertyChanged
+    {
+        public static readonly int DefaultCheckIntervall = 15;
+        public static readonly string DefaultCheckAdress = "www.vendor.example";
+
+        private readonly BackgroundWorker _worker;
+        private bool _monitoring;
+        private bool _isConnectionAvailable;
+
+        public bool IsConnectionAvailable
+        {
+            get { return _isConnectionAvailable; }
+            set
+            {
+                if (value.Equals(_isConnectionAvailable)) return;
+                _isConnectionAvailable = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public int CheckIntervall { get; set; }
+
+        public InternetAvailableMonitor()
+        {
+            _worker = new BackgroundWorker();
+            _worker.WorkerSupportsCancellation = true;
+            _worker.DoWork += WorkerOnDoWork;
+            CheckIntervall = DefaultCheckIntervall;
+        }
+
+        private void WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
+        {
+            while (!_worker.CancellationPending)
+            {
+                IsConnectionAvailable = Check();
+                Thread.Sleep(CheckIntervall*1000);
+            }
+        }
+
+        public void Start()
+        {
+            if (_monitoring) return;
+            _monitoring = true;
+            NetworkChange.NetworkAvailabilityChanged += NetworkChangeOnNetworkAvailabilityChanged;
+            _worker.RunWorkerAsync();
+        }
+
+        public void Stop()
+        {
+            if (!_monitoring) return;
+            _monitoring = false;
+            NetworkChange.NetworkAvailabilityChanged -= NetworkChangeOnNetworkAvailabilityChanged;
+            _worker.CancelAsync();
+        }
+
+        private void NetworkChangeOnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs networkAvailabilityEventArgs)
+        {
+            IsConnectionAvailable = Check();
+        }
+
+        private static bool Check()
+        {
+            if (!NetworkInterface.GetIsNetworkAvailable()) return false;
+
+            try
+            {
+                var hostAddresses = Dns.GetHostAddresses(DefaultCheckAdress);
+                return hostAddresses != null && hostAddresses[0].ToString().Length > 6;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        [NotifyPropertyChangedInvocator]
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

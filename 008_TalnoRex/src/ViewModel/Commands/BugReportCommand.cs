@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using AbCommons.Exceptions;
+using AbCommons.Helper;
+using TalnoRex.ViewModel.Vo;
+
+namespace TalnoRex.ViewModel.Commands
+{
+    public class BugReportCommand : System.Windows.Input.ICommand
+    {
+        private const string Url = "https://bugreports.example/report.php";
+
+
+        public void Execute(object parameter)
+        {
+            // Anything other than a BugReportVo is ignored.
+            var report = parameter as BugReportVo;
+            if (report == null) return;
+            try
+            {
+                var message = report.ToString();
+
+                var parameters = new Dictionary<string, string> {{"message", message}};
+                // The email is sent only when given.
+                if (!string.IsNullOrEmpty(report.Email))
+                    parameters.Add("em", report.Email);
+
+                // 15000 is the timeout passed to the helper; only WebException is caught, so other
+                // errors still reach the caller.
+                InternetHelper.GetRequest(Url, parameters, 15000);
+            }
+            catch (System.Net.WebException)
+            {
+                // an exception can be expected during an exception report
+            }
+            // Raised after every attempt, whether it worked or failed.
+            if (CanExecuteChanged != null)
+                CanExecuteChanged(this, EventArgs.Empty);
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return (parameter is BugReportVo);
+        }
+
+        public event EventHandler CanExecuteChanged;
+    }
+}

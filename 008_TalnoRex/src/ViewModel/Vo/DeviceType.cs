@@ -1,0 +1,7 @@
+namespace TalnoRex.ViewModel.Vo
+{
+   public enum DeviceType
+   {
+      NotLoaded, NotSet, Iphone, Pc, Network, Drive
+   }
+}
