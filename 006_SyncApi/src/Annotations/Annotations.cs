@@ -148,6 +148,19 @@ namespace SyncApi.Annotations
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter, Inherited = true)]
     public sealed class RazorSectionAttribute : Attribute {}
 
+    /// <summary>
+    /// The marked value is never null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field)]
+    public sealed class NotNullAttribute : Attribute {}
+
+    /// <summary>
+    /// The marked parameter or method names a path; the base of the ASP.NET MVC view attributes.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Method)]
+    public class PathReferenceAttribute : Attribute {}
+
     [Flags]
     public enum ImplicitUseKindFlags
     {

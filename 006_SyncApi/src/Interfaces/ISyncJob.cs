@@ -9,7 +9,7 @@ namespace SyncApi.Interfaces
     {
         bool ShowProgress { get; set; }
 
-        SyncDirection GetDirection();
+        Internal.SyncDirection GetDirection();
 
         /// <summary>
         /// Set while the job is running; Progress, StatusMessage and StatusLastFile describe that
@@ -28,7 +28,7 @@ namespace SyncApi.Interfaces
         bool Success { get; set; }
 
         /// <summary>
-        /// Errors grouped under a string key, several per key.
+        /// The errors of the last run, a list per file.
         /// </summary>
         Dictionary<string, List<Vo.SyncError>> ErrorsDictionary { get; set; }
 
@@ -42,5 +42,10 @@ namespace SyncApi.Interfaces
         string GetLeftLocation();
 
         string GetRightLocation();
+
+        /// <summary>
+        /// The folder pairs that a run syncs, one after another.
+        /// </summary>
+        List<ISyncEntry> GetSyncEntries();
     }
 }

@@ -59,7 +59,7 @@ namespace SyncApi.Internal
 
                     // A fresh error map for each run, so failures from an earlier run are not
                     // reported again.
-                    Job.WriteErrorsDictionary = new System.Collections.Generic.Dictionary<string, SyncError>();
+                    Job.ErrorsDictionary = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SyncError>>();
 
                     Job.Success = false;
                     _progressSyncs = 0;
@@ -74,9 +74,10 @@ namespace SyncApi.Internal
                         _progress = 0;
                         _progressSyncs++;
                         // Leaving here skips Finished. On cancellation, the worker queued by
-                        // Cancel calls it instead.
+                        // Cancel calls it instead, once Canceld has signalled it.
                         if (((CancellationTokenSource) token).IsCancellationRequested)
                         {
+                            Canceld();
                             return;
                         }
                         Sync(syncEntry.GetSource(), syncEntry.GetSink());
@@ -135,20 +136,11 @@ namespace SyncApi.Internal
             SyncApi.Instance.RemoveJob(Job);
         }
 
-        /// <summary>
-        /// Read-only, hidden and system files are left out of every sync, including the hidden
-        /// replica id file.
-        /// </summary>
-        private static FileAttributes ExcludedAttributes()
-        {
-            return FileAttributes.ReadOnly|FileAttributes.Hidden|FileAttributes.System;
-        }
-
         private void Sync(string source, string sink)
         {
             _filter = new FileSyncScopeFilter();
             _filter.FileNameExcludes.Add(ReplicaIdFile);
-            _filter.AttributeExcludeMask = ExcludedAttributes();
+            _filter.AttributeExcludeMask = Job.ExcludedAttributes;
 
             var sourceGuid = Guid.Empty;
             var sinkGuid = Guid.Empty;
@@ -160,6 +152,7 @@ namespace SyncApi.Internal
             {
                 if (_token.IsCancellationRequested)
                 {
+                    Canceld();
                     return;
                 }
 
@@ -421,15 +414,15 @@ namespace SyncApi.Internal
             // disk-space failure per file. Other exceptions leave no entry.
             if (e.SkipReason == SkipReason.ExceptionThrown)
             {
-                if (Job.WriteErrorsDictionary.ContainsKey(e.NewFilePath))
+                if (Job.ErrorsDictionary.ContainsKey(e.NewFilePath))
                 {
-                    Job.WriteErrorsDictionary.Remove(e.NewFilePath);
+                    Job.ErrorsDictionary.Remove(e.NewFilePath);
                 }
 
                 if (e.Exception.Message.Contains(SyncJob.ErrorDiskSpace))
                 {
-                    Job.WriteErrorsDictionary.Add(e.NewFilePath,
-                        new SyncError() {FileName = e.NewFilePath, ErrorCode = ErrorCodeDiskSpace});
+                    Job.ErrorsDictionary.Add(e.NewFilePath, new System.Collections.Generic.List<SyncError>
+                        {new SyncError() {FileName = e.NewFilePath, ErrorCode = ErrorCodeDiskSpace}});
                 }
             }
             var info = "OnSkippedChange: " + e.ChangeType + " " + e.CurrentFilePath + " - " + e.NewFilePath +
@@ -467,22 +460,20 @@ namespace SyncApi.Internal
         }
 
         /// <summary>
-        /// The mapping does not follow matching names; for example, Download becomes
-        /// DownloadAndUpload. The source is always the local provider and the sink the remote one.
-        /// NotSet throws.
+        /// The source is always the local provider and the sink the remote one. NotSet throws.
         /// </summary>
         private static SyncDirectionOrder ConvertDirectionEnum(SyncDirection direction)
         {
             switch (direction)
             {
                 case SyncDirection.Download:
-                    return SyncDirectionOrder.DownloadAndUpload;
-                case SyncDirection.DownloadAndUpload:
                     return SyncDirectionOrder.Download;
+                case SyncDirection.DownloadAndUpload:
+                    return SyncDirectionOrder.DownloadAndUpload;
                 case SyncDirection.Upload:
-                    return SyncDirectionOrder.UploadAndDownload;
-                case SyncDirection.UploadAndDownload:
                     return SyncDirectionOrder.Upload;
+                case SyncDirection.UploadAndDownload:
+                    return SyncDirectionOrder.UploadAndDownload;
                 default:
                     throw new NotImplementedException("ConvertDirectionEnum not implemented for: " + direction);
             }
@@ -531,8 +522,7 @@ namespace SyncApi.Internal
         }
 
         /// <summary>
-        /// Writes a new random id, then marks the file hidden, which the attribute mask also keeps
-        /// out of syncing.
+        /// Writes a new random id, then marks the file hidden.
         /// </summary>
         internal static Guid CreateReplicaId(string guidPath)
         {
