@@ -1,4 +1,4 @@
-using AlbeLix.Models;
+using AbCommons.Models;
 using LordaNia.Model;
 using System;
 using System.Collections;

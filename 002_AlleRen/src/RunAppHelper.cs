@@ -1,8 +1,8 @@
 namespace AlleRen
 {
     using System;
-    using AlbeLix.Helper;
-    using AlbeLix.Models;
+    using AbCommons.Helper;
+    using AbCommons.Models;
     using Microsoft.Win32.TaskScheduler;
 
     /// <summary>

@@ -4,8 +4,8 @@ namespace AlleRen
     using System.IO;
     using System.Linq;
     using System.ServiceProcess;
-    using AlbeLix.Helper;
-    using AlbeLix.Models;
+    using AbCommons.Helper;
+    using AbCommons.Models;
     using Microsoft.Win32.TaskScheduler;
 
     /// <summary>

@@ -22,7 +22,10 @@ namespace TorbeVel.ModelView
 
     public class AbApiModel : INotifyPropertyChanged
     {
-        private const string AbApiUrl = "https://api.vendor.example/api/";
+        /// <summary>
+        /// The address of the update service, a setting so that it can point elsewhere.
+        /// </summary>
+        public static string AbApiUrl { get; set; } = "https://api.vendor.example/api/";
         private const string PhpFile = "/api.php";
 
         private readonly WebClient _client;

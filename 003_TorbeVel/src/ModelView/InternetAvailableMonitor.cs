@@ -12,7 +12,11 @@ namespace TorbeVel.ModelView
     public class InternetAvailableMonitor : INotifyPropertyChanged
     {
         public static readonly int DefaultCheckIntervall = 15;
-        public static readonly string DefaultCheckAdress = "www.vendor.example";
+        /// <summary>
+        /// The host whose name must resolve for the connection to count, a setting so that it can
+        /// point elsewhere.
+        /// </summary>
+        public static string DefaultCheckAdress { get; set; } = "www.vendor.example";
 
         private readonly BackgroundWorker _worker;
         private bool _monitoring;

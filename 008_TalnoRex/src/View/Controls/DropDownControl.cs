@@ -12,9 +12,8 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
-using AlbeLix.Collections;
+using AbCommons.Collections;
 using Artefact.Animation;
-using CytaLin;
 using JetBrains.Annotations;
 using Microsoft.Expression.Media.Effects;
 
@@ -476,7 +475,7 @@ namespace TalnoRex.View.Controls
 			}
 			catch (Exception e)
 			{
-				CytaLin.Log.Instance.Debug("TransitionOnComplete: " + e);
+				AbLog.Log.Instance.Debug("TransitionOnComplete: " + e);
 			}
         }
 

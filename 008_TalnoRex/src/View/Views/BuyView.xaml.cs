@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AlbeLix.Helper;
+using AbCommons.Helper;
 using TalnoRex.ViewModel;
 using BelnoNix.ViewModel;
 using System.Globalization;

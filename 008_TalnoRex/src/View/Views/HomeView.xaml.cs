@@ -4,12 +4,10 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using AlbeLix.Collections;
-using AlbeLix.Extensions;
+using AbCommons.Collections;
 using TalnoRex.ViewModel;
 using TalnoRex.ViewModel.Commands;
 using JetBrains.Annotations;
-using BelnoNix.Extensions;
 using TalnoRex.ViewModel.Vo;
 
 #endregion

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using AbCommons.Helper;
 using TalnoRex.Util;
 using TalnoRex.ViewModel.Vo;
 
@@ -53,7 +54,7 @@ namespace TalnoRex.ViewModel.Commands
         public bool CanExecute(object parameter)
         {
             // Without this, the designer would need live model data.
-            if (DebugUtil.IsDesignTime()) {
+            if (DebugHelper.IsDesignTime()) {
                 return true;
             }
 

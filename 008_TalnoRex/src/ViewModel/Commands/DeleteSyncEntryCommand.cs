@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using AbCommons.Helper;
 using TalnoRex.Util;
 using TalnoRex.ViewModel.Vo;
 
@@ -45,7 +46,7 @@ namespace TalnoRex.ViewModel.Commands
 
         public bool CanExecute(object parameter)
         {
-            if (DebugUtil.IsDesignTime()) {
+            if (DebugHelper.IsDesignTime()) {
                 return true;
             }
 

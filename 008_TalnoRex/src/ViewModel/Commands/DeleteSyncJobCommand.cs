@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using AbCommons.Exceptions;
 using TalnoRex.ViewModel.Vo;
 using SyncApi;
 

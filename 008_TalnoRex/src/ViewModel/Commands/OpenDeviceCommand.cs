@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using AbCommons.Exceptions;
 using AbCommons.Helper;
 using TalnoRex.ViewModel.Vo;
 

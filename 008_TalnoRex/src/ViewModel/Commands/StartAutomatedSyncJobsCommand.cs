@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using AbCommons.Exceptions;
 using TalnoRex.ViewModel.Vo;
 using SyncApi.Interfaces;
 

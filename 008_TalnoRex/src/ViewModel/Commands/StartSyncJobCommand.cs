@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
-using AbCommons.Exceptions;
 using AbCommons.Helper;
 using TalnoRex.ViewModel.Vo;
 using SyncApi.Interfaces;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using AbCommons.Exceptions;
 using TalnoRex.ViewModel.Vo;
 
 namespace TalnoRex.ViewModel.Commands

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Data;
 using AbCommons.Collections;
-using AbCommons.Exceptions;
 using TalnoRex.View.Controls.DropDownControl;
 using TalnoRex.ViewModel.Vo;
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Data;
-using AbCommons.Exceptions;
 
 namespace TalnoRex.ViewModel.Converter
 {

@@ -1,10 +1,8 @@
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using AlbeLix.ViewModels;
+using AbCommons.ViewModels;
 using TalnoRex.ViewModel.Model;
-using DorvoTia.Common;
-using DorvoTia.Util;
 using JetBrains.Annotations;
 using FileSystemWatcher = System.IO.FileSystemWatcher;
 

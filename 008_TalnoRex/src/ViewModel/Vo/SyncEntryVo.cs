@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Reflection;
-using AlbeLix.ViewModels;
+using AbCommons.ViewModels;
 using TalnoRex.Util;
 using SyncApi.Interfaces;
 

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reflection;
-using AlbeLix.ViewModels;
-using DorvoTia.Util;
+using AbCommons.ViewModels;
+using TalnoRex.Util.Io;
 
 namespace TalnoRex.ViewModel.Vo
 {

@@ -1,9 +1,9 @@
 using System.ComponentModel;
 using System.Windows;
 
-namespace TalnoRex.Util
+namespace AbCommons.Helper
 {
-    public static class DebugUtil
+    public static class DebugHelper
     {
         public static bool IsDesignTime()
         {

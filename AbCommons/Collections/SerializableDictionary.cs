@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-namespace TalnoRex.Util.Collections
+namespace AbCommons.Collections
 {
     /// <summary>
     /// Dictionary has no XML serialization of its own. This class writes each pair as
@@ -11,7 +11,7 @@ namespace TalnoRex.Util.Collections
     /// default root.
     /// </summary>
     [XmlRoot("dictionary")]
-    public class HashMap<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
+    public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
     {
         public XmlSchema GetSchema()
         {
