@@ -4,10 +4,7 @@ namespace PrinoTia {
     using AbCommons;
     using AbGui;
     using AbGui.Util;
-    using AbGui.ViewModels;
-    using AbGui.Views;
     using LordaNia.ViewModels;
-    using LordaNia.Views.Controls;
 
     /// <summary>
     /// Interaction logic for App.xaml

@@ -3,7 +3,7 @@ namespace BelnoNix.Views.Controls {
     using System.Windows.Controls;
     using AbCommons.Helper;
     using LordaNia;
-    using LordaNia.Models;
+    using LordaNia.Model;
     using LordaNia.ViewModels;
 
     /// <summary>
