@@ -8,6 +8,7 @@ using AbLog;
 using AbLog.Enumerations;
 using PrinoTia.ViewModel;
 using TalnoRex.Properties;
+using TalnoRex.Util.Gui;
 using TalnoRex.View.Views.Wizard;
 using TalnoRex.View.Windows;
 using TalnoRex.ViewModel;
@@ -173,7 +174,7 @@ namespace TalnoRex
                 // A duplicate start also reaches this call before shutting down; presumably the
                 // registration hands over to the running copy, which then shows itself through
                 // ShowApplicationCommand.
-                ApplicationHelper.RegisterSingleInstance(System.Diagnostics.Process.GetCurrentProcess().ProcessName, new ShowApplicationCommand(), true);
+                SingleInstance.Register(System.Diagnostics.Process.GetCurrentProcess().ProcessName, new ShowApplicationCommand());
             }
 
             if (DontStart)
@@ -210,7 +211,7 @@ namespace TalnoRex
 
             // Only the first switch to Ready matters; the handler then unsubscribes so the main
             // window is created once.
-            if (MainModel.Instance.CurrentModelState != ViewModel.MainModel.ModelState.Ready)
+            if (MainModel.Instance.CurrentModelState != ViewModel.MainModel.ModelState.Valid)
                 return;
 
             MainModel.Instance.PropertyChanged -= MainModelOnPropertyChanged;
@@ -304,7 +305,7 @@ namespace TalnoRex
 
                 // Built once from the default settings, then overridden by the fixed feature
                 // flags; later reads return the cached object.
-                _appInformation = ApplicationHelper.CreateAppInformation(Settings.Default.Properties);
+                _appInformation = ApplicationHelper.CreateAppInformation(TalnoRex.Properties.Settings.Default.Properties);
                 _appInformation = EvaluateCompilerFeatureFlags(_appInformation);
                return _appInformation;
             }

@@ -19,7 +19,7 @@ using SyncApi;
 
 namespace TalnoRex.ViewModel
 {
-    public class LocationModel : AbstractModel
+    public class LocationModel : BelnoNix.ViewModel.AbstractModel
     {
         #region private members
         private List<LocationVo> _userLocations;
@@ -109,7 +109,7 @@ namespace TalnoRex.ViewModel
             MainModel.Instance.DeviceModel.PropertyChanged += DeviceModelOnPropertyChanged;
 
             //initializing devicemodel is done before locationmodel
-            if (MainModel.Instance.DeviceModel.CurrentModelState == ModelState.StateReady)
+            if (MainModel.Instance.DeviceModel.CurrentModelState == ModelState.Valid)
             {
                 // The device model may already be ready before this handler is attached, so the
                 // connection is done here directly. After that, the event handler covers later
@@ -127,7 +127,7 @@ namespace TalnoRex.ViewModel
             if (propertyChangedEventArgs.PropertyName == "CurrentModelState")
             {
                 //now bind
-                if (MainModel.Instance.DeviceModel.CurrentModelState == ModelState.StateReady)
+                if (MainModel.Instance.DeviceModel.CurrentModelState == ModelState.Valid)
                 {
                     ConnectAllLocationsToDevices();
                 }

@@ -15,7 +15,7 @@ namespace TalnoRex.ViewModel
     /// Drives screen navigation through a passive Appccelerate state machine and publishes the
     /// current state and allowed events.
     /// </summary>
-    public class StateModel : AbstractModel
+    public class StateModel : BelnoNix.ViewModel.AbstractModel
     {
         #region Declarations
         

@@ -13,9 +13,7 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using AbCommons.Collections;
 using AbCommons.Helper;
-using AbFileSystem.FileSystems;
 using TalnoRex.ViewModel.Commands;
-using TalnoRex.ViewModel.Commands.Commands;
 using TalnoRex.ViewModel.Vo;
 using AlleRen;
 using JetBrains.Annotations;
@@ -30,7 +28,7 @@ namespace TalnoRex.ViewModel
 	/// matching the strongest automation any job uses, and runs due jobs from a timer while any job
 	/// recurs.
 	/// </summary>
-	public class SyncJobsModel : AbstractModel
+	public class SyncJobsModel : BelnoNix.ViewModel.AbstractModel
 	{
 		private ulong _nextSyncJobId;
 		private readonly ThreadSafeObservableCollection<SyncJobVo> _syncJobs = new ThreadSafeObservableCollection<SyncJobVo>();
@@ -256,6 +254,15 @@ namespace TalnoRex.ViewModel
 			});		
 		}
 
+		/// <summary>
+		/// Jobs held a list of entries before they got a left and a right location.
+		/// </summary>
+		[Obsolete("Not used anymore", true)]
+		public void AddSyncEntryToCurrentJob(SyncEntryVo syncEntry)
+		{
+			CurrentJob.SyncEntries.Add(syncEntry);
+		}
+
 		public void ResetNewSyncJob()
 		{
 			CurrentJob.EditModus = false;
@@ -276,7 +283,7 @@ namespace TalnoRex.ViewModel
 			if (string.IsNullOrWhiteSpace(CurrentJob.LeftLocation.FolderId) || string.IsNullOrWhiteSpace(CurrentJob.RightLocation.FolderId))
 				return false;
 
-			return CurrentJob.Direction != SyncDirection.None;
+			return CurrentJob.Direction != SyncDirection.NotSet;
 		}
 
 		public bool IsFolderStepValid()
@@ -290,7 +297,7 @@ namespace TalnoRex.ViewModel
 			{
 				// Post-increment: the job gets the current value and the counter moves past it.
 				job.Id = _nextSyncJobId++;
-				job.Direction = SyncDirection.BothWays;
+				job.Direction = SyncDirection.DownloadAndUpload;
 				job.LeftLocation = new LocationVo();
 				job.RightLocation = new LocationVo();
 				job.Name = Application.Current.TryFindResource("WizzardNewSynchronisationJob").ToString();

@@ -111,20 +111,20 @@ namespace TalnoRex.View.Controls
 
       switch (direction)
       {
-        case SyncDirection.TwoWay:
+        case SyncDirection.DownloadAndUpload:
           // The mapping here must stay the inverse of GetDirection, or clicks and model updates
-          // will disagree. For example, TwoWay maps to both arrows on.
+          // will disagree. For example, DownloadAndUpload maps to both arrows on.
           Left = Right = true;
           break;
-        case SyncDirection.OneWayFromServer:
+        case SyncDirection.Download:
           Left = true;
           Right = false;
           break;
-        case SyncDirection.OneWayFromClient:
+        case SyncDirection.Upload:
           Left = false;
           Right = true;
           break;
-        // Disabled and any unknown direction clear both arrows.
+        // NotSet and any unknown direction clear both arrows.
         default:
           Left = Right = false;
           break;
@@ -204,19 +204,19 @@ namespace TalnoRex.View.Controls
     {
       if (Left && Right)
       {
-        return SyncDirection.TwoWay;
+        return SyncDirection.DownloadAndUpload;
       }
       if (Left)
       {
-        return SyncDirection.OneWayFromServer;
+        return SyncDirection.Download;
       }
       if (Right)
       {
-        return SyncDirection.OneWayFromClient;
+        return SyncDirection.Upload;
       }
-      // With both arrows off, the job is disabled. For example, clicking the filled left arrow
-      // while the direction is OneWayFromServer gives Disabled.
-      return SyncDirection.Disabled;
+      // With both arrows off, the job has no direction. For example, clicking the filled left arrow
+      // while the direction is Download gives NotSet.
+      return SyncDirection.NotSet;
     }
 
     private void OnMouseLeaveRightImage(object sender, MouseEventArgs e)

@@ -61,14 +61,16 @@ namespace TalnoRex.View.Controls {
             if( propertyChangedEventArgs.PropertyName != "UpdateAvailable")
                 return;
 
-            ShowOrHideFlag();
+            // The update check reports from a worker thread.
+            Dispatcher.BeginInvoke(new Action(() => ShowOrHideFlag()));
         }
 
         private void SyncJobsModelOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs) {
             if( propertyChangedEventArgs.PropertyName != "IsSyncing" && propertyChangedEventArgs.PropertyName != "HasRecurringJobs" ) 
                 return;
 
-            Check();
+            // A job that ends reports from the sync engine's thread.
+            Dispatcher.BeginInvoke(new Action(Check));
         }
 
         /// <summary>
@@ -85,9 +87,6 @@ namespace TalnoRex.View.Controls {
         }
 
         private void Rotate(Rotation rotation) {
-            if( _easeObject == null )
-                return;
-            
             if( rotation != _rotation && _easeObject != null)
                 _easeObject.Stop();
 

@@ -11,6 +11,7 @@ namespace TalnoRex.ViewModel.Commands
     /// <summary>
     /// With a null parameter, it acts on the current job's NewSyncEntryVo.
     /// </summary>
+    [Obsolete("Not used anymore", true)]
     public class AddSyncEntryCommand : ICommand
     {
         public AddSyncEntryCommand()

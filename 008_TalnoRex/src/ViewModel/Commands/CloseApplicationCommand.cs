@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TalnoRex.Model;
+using TalnoRex.ViewModel;
 using TalnoRex.ViewModel.Vo;
 using BelnoNix.ViewModel;
 
@@ -51,7 +51,7 @@ namespace TalnoRex.ViewModel.Commands
          IsShutingDown = true;
          if (mainModel != null)
          {
-            // Shutdown waits for the model to leave Deactivating, which the handler below detects.
+            // Shutdown waits for the model to leave Invalid, which the handler below detects.
             mainModel.PropertyChanged += MainModelOnPropertyChanged;
 
             mainModel.Deactivate();
@@ -93,8 +93,9 @@ namespace TalnoRex.ViewModel.Commands
             return;
          }
 
-         // Any state other than Deactivating is taken as the end of deactivation.
-         if (MainModel.Instance.CurrentModelState != AbstractModel.ModelState.Deactivating)
+         // The main model reports Invalid while it deactivates; any other state is taken as the
+         // end of deactivation.
+         if (MainModel.Instance.CurrentModelState != MainModel.ModelState.Invalid)
          {
             ShutDown();
          }

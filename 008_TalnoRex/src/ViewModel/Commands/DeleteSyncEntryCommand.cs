@@ -11,6 +11,7 @@ namespace TalnoRex.ViewModel.Commands
     /// <summary>
     /// Removes an entry from the current job. It is enabled only for entries that job contains.
     /// </summary>
+    [Obsolete("Not used anymore", true)]
     public class DeleteSyncEntryCommand : ICommand
     {
         public DeleteSyncEntryCommand()

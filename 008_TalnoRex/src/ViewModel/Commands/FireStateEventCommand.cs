@@ -6,7 +6,7 @@ using System.Windows.Input;
 using AbCommons.Helper;
 using TalnoRex.ViewModel.Vo;
 using BelnoNix.ViewModel;
-using StateModel = TalnoRex.Model.StateModel;
+using StateModel = TalnoRex.ViewModel.StateModel;
 
 namespace TalnoRex.ViewModel.Commands
 {

@@ -52,22 +52,22 @@ namespace TalnoRex.ViewModel.Commands
             if (syncJob.RightLocation == null || string.IsNullOrWhiteSpace(syncJob.RightLocation.GetCompletePath())) return false;
             // Reference comparison: two different objects for the same folder pass.
             if (syncJob.LeftLocation == syncJob.RightLocation) return false;
-            // Two-way jobs can never be saved through this command.
-            if (syncJob.Direction == SyncDirection.Both) return false;
+            // A job without a direction is not saved.
+            if (syncJob.Direction == SyncDirection.NotSet) return false;
 
             return NextCommand.CanExecute(StateModel.Events.Next);
         }
 
         private bool ShowWarning()
         {
-            // For Up the left location is checked, for Down the right one; any other direction
-            // never warns.
-            if (MainModel.Instance.SyncJobsModel.CurrentJob.Direction == SyncDirection.Up )
+            // For Download the left location is checked, for Upload the right one; any other
+            // direction never warns.
+            if (MainModel.Instance.SyncJobsModel.CurrentJob.Direction == SyncDirection.Download )
             {
                 if (MainModel.Instance.SyncJobsModel.CurrentJob.LeftLocation == null) return false;
                 return !IsFolderEmpty(MainModel.Instance.SyncJobsModel.CurrentJob.LeftLocation.GetCompletePath());
             }
-            if (MainModel.Instance.SyncJobsModel.CurrentJob.Direction == SyncDirection.Down)
+            if (MainModel.Instance.SyncJobsModel.CurrentJob.Direction == SyncDirection.Upload)
             {
                 if (MainModel.Instance.SyncJobsModel.CurrentJob.RightLocation == null) return false;
                 return !IsFolderEmpty(MainModel.Instance.SyncJobsModel.CurrentJob.RightLocation.GetCompletePath());

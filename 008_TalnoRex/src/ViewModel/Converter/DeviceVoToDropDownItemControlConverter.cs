@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using AbCommons.Collections;
-using TalnoRex.View.Controls.DropDownControl;
+using static TalnoRex.View.Controls.DropDownControl;
 using TalnoRex.ViewModel.Vo;
 using JetBrains.Annotations;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Data;
 using AbCommons.Collections;
-using TalnoRex.View.Controls.DropDownControl;
+using static TalnoRex.View.Controls.DropDownControl;
 using TalnoRex.ViewModel.Vo;
 
 namespace TalnoRex.ViewModel.Converter

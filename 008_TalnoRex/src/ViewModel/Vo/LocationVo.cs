@@ -2,7 +2,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using AbCommons.ViewModels;
-using TalnoRex.ViewModel.Model;
 using JetBrains.Annotations;
 using FileSystemWatcher = System.IO.FileSystemWatcher;
 

@@ -6,8 +6,6 @@ using System.Reflection;
 using System.Xml.Serialization;
 using AbCommons.Collections;
 using AbCommons.ViewModels;
-using TalnoRex.ViewModel.Model;
-using TalnoRex.ViewModel.Model.Sync;
 using JetBrains.Annotations;
 using SyncApi.Interfaces;
 using SyncApi.Internal;
@@ -183,6 +181,21 @@ namespace TalnoRex.ViewModel.Vo
         public string GetRightLocation()
         {
             return RightLocation.GetCompletePath();
+        }
+
+        /// <summary>
+        /// The job syncs its left location, the source, with its right one, the sink.
+        /// </summary>
+        public List<ISyncEntry> GetSyncEntries()
+        {
+            return new List<ISyncEntry>
+            {
+                new SyncEntryVo
+                {
+                    LeftSide = new SyncFolderVo { Path = GetLeftLocation() },
+                    RightSide = new SyncFolderVo { Path = GetRightLocation() }
+                }
+            };
         }
 
         public string Name
