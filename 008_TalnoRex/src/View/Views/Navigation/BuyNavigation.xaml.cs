@@ -1,3 +1,6 @@
+using System.Windows;
+using AbCommons.Helper;
+
 namespace TalnoRex.View.Views.Navigation
 {
     /// <summary>
@@ -8,6 +11,11 @@ namespace TalnoRex.View.Views.Navigation
         public BuyNavigation()
         {
             InitializeComponent();
+        }
+
+        private void OnBuy(object sender, RoutedEventArgs e)
+        {
+            InternetHelper.OpenUrl((string)FindResource("LocalizedInformation.BuyLink"));
         }
     }
 }
