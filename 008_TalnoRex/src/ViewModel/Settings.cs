@@ -200,6 +200,11 @@ namespace TalnoRex.ViewModel
 
           private void ToolTipService(bool enable)
         {
+            // The layout is fetched with the settings; a value loaded before that is applied once
+            // FetchModel has it.
+            if (_layoutResource == null)
+                return;
+            ViewHelper.ExecuteOnGuiThread(() => _layoutResource["ShowToolTips"] = enable);
         }
 
 
