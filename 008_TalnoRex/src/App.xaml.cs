@@ -273,7 +273,8 @@ namespace TalnoRex
             {
                 Affiliate = MainModel.Instance.Settings.Affiliate,
                 Exception = exception,
-                WindowState =  Current.MainWindow.WindowState.ToString(),
+                // Read on the dispatcher: the exception may come from a worker thread.
+                WindowState =  Current.Dispatcher.Invoke(() => Current.MainWindow.WindowState.ToString()),
                 AppState = MainModel.Instance.StateModel.AppState.ToString(),
                 Application = MainModel.Instance.Settings.AppTitle,
                 Version = MainModel.Instance.Settings.Version,

@@ -49,8 +49,9 @@ namespace AbCommons.Helper
             {
                 try
                 {
-                    using (var response = await Client.SendAsync(request, cancel.Token))
-                        return await response.Content.ReadAsStringAsync(cancel.Token);
+                    // ConfigureAwait(false): a caller may wait for the answer on its own thread.
+                    using (var response = await Client.SendAsync(request, cancel.Token).ConfigureAwait(false))
+                        return await response.Content.ReadAsStringAsync(cancel.Token).ConfigureAwait(false);
                 }
                 catch (TaskCanceledException e)
                 {

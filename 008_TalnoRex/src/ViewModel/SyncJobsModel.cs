@@ -164,7 +164,7 @@ namespace TalnoRex.ViewModel
 		private void CreateWindowsTask(SyncJobVo.Automations automation)
 		{
 			string description = String.Format("{0} - {1}", MainModel.Instance.Settings.AppTitle, Application.Current.TryFindResource("AutomationsAutomation"));
-			string fileName = Assembly.GetExecutingAssembly().Location;
+			string fileName = Environment.ProcessPath;
 
 			switch (automation)
 			{

@@ -24,9 +24,10 @@ namespace TalnoRex.ViewModel.Commands
                 if (!string.IsNullOrEmpty(report.Email))
                     parameters.Add("em", report.Email);
 
-                // 15000 is the timeout passed to the helper; only WebException is caught, so other
-                // errors still reach the caller.
-                InternetHelper.GetRequest(Url, parameters, 15000);
+                // Waits for the request, bounded by the helper's 15000 ms timeout, so the program
+                // does not end before it is sent; only WebException is caught, so other errors
+                // still reach the caller.
+                InternetHelper.GetRequest(Url, parameters, 15000).GetAwaiter().GetResult();
             }
             catch (System.Net.WebException)
             {

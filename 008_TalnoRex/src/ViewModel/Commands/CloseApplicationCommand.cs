@@ -51,7 +51,7 @@ namespace TalnoRex.ViewModel.Commands
          IsShutingDown = true;
          if (mainModel != null)
          {
-            // Shutdown waits for the model to leave Invalid, which the handler below detects.
+            // Shutdown waits for the model to report Valid, which the handler below detects.
             mainModel.PropertyChanged += MainModelOnPropertyChanged;
 
             mainModel.Deactivate();
@@ -93,9 +93,9 @@ namespace TalnoRex.ViewModel.Commands
             return;
          }
 
-         // The main model reports Invalid while it deactivates; any other state is taken as the
-         // end of deactivation.
-         if (MainModel.Instance.CurrentModelState != MainModel.ModelState.Invalid)
+         // The main model reports Invalid while it deactivates and Storing while a child still
+         // stores; Valid is the end of deactivation.
+         if (MainModel.Instance.CurrentModelState == MainModel.ModelState.Valid)
          {
             ShutDown();
          }
