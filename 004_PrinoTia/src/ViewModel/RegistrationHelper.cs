@@ -254,6 +254,12 @@ namespace PrinoTia.ViewModel
           }
           continue;
         }
+        catch( System.Net.WebException )
+        {
+          // A failed transfer leaves to the caller too, after rebalancing IsChecking.
+          RegistrationViewModel.Instance.IsChecking--;
+          throw;
+        }
       if( isRegistred )
         RegistrationApi.LiteRegProgram( RegistrationViewModel.Instance.AppInformation.AppName, RegistrationViewModel.Instance.AppInformation.Version );
       RegistrationViewModel.Instance.IsChecking--;
