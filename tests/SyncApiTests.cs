@@ -78,6 +78,23 @@ namespace Tests
         }
 
         [Fact]
+        public void OneWayRunKeepsTheReceivingSidesChangesForARunTheOtherWay()
+        {
+            File.WriteAllText(Path.Combine(_left, "old.txt"), "o");
+            Run(SyncDirection.DownloadAndUpload);
+            Directory.CreateDirectory(Path.Combine(_right, "photos"));
+            File.WriteAllText(Path.Combine(_right, "photos", "p2.jpg"), "p");
+            File.Delete(Path.Combine(_right, "old.txt"));
+
+            Run(SyncDirection.Upload);
+            Assert.False(File.Exists(Path.Combine(_left, "photos", "p2.jpg")));
+            Run(SyncDirection.Download);
+
+            Assert.Equal("p", File.ReadAllText(Path.Combine(_left, "photos", "p2.jpg")));
+            Assert.False(File.Exists(Path.Combine(_left, "old.txt")));
+        }
+
+        [Fact]
         public void OnlyTheJobsExcludedAttributesKeepFilesWhereTheyAre()
         {
             var hidden = Path.Combine(_left, ".hidden");

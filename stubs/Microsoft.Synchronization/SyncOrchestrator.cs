@@ -1,6 +1,8 @@
 // Stand-in for Microsoft Sync Framework's orchestrator, which no registry serves: it applies the
 // changes that one FileSyncProvider detected to the other, in the order that Direction names.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Synchronization.Files;
 
 namespace Microsoft.Synchronization
@@ -79,6 +81,7 @@ namespace Microsoft.Synchronization
             var total = (Direction != SyncDirectionOrder.Download ? localChanges.Count : 0) +
                         (Direction != SyncDirectionOrder.Upload ? remoteChanges.Count : 0);
             var completed = 0;
+            var applied = new HashSet<string>();
             try
             {
                 foreach (var upload in passes)
@@ -89,11 +92,18 @@ namespace Microsoft.Synchronization
                     foreach (var change in upload ? localChanges.Values : remoteChanges.Values)
                     {
                         if (_canceled) return;
-                        sink.Apply(source, change, upload ? remoteChanges : localChanges);
+                        if (sink.Apply(source, change, upload ? remoteChanges : localChanges))
+                            applied.Add(change.RelativePath);
                         SessionProgress?.Invoke(this, new SyncStagedProgressEventArgs { CompletedWork = ++completed, TotalWork = total });
                     }
                 }
                 if (_canceled || LocalProvider.PreviewMode || RemoteProvider.PreviewMode) return;
+                // A one-way session does not send the receiving side's own changes: that side keeps
+                // its former state for each one that a sent change did not overwrite, so a session
+                // in the other direction finds it again.
+                if (passes.Length == 1)
+                    (passes[0] ? RemoteProvider : LocalProvider).KeepFormerState(
+                        (passes[0] ? remoteChanges : localChanges).Keys.Where(path => !applied.Contains(path)));
                 LocalProvider.StoreMetadata(RemoteProvider.ReplicaId);
                 RemoteProvider.StoreMetadata(LocalProvider.ReplicaId);
             }
