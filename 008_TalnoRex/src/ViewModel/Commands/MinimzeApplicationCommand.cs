@@ -11,16 +11,11 @@ namespace TalnoRex.ViewModel.Commands
    {
       public void Execute(object parameter)
       {
-         // Restoring the window from the taskbar raises CanExecuteChanged too, so the command
-         // turns enabled again.
+         // A change of WindowState does not refresh CanExecute on its own: each change of the
+         // main window's state, restoring it from the taskbar too, raises CanExecuteChanged.
          Application.Current.MainWindow.StateChanged -= MainWindowOnStateChanged;
          Application.Current.MainWindow.StateChanged += MainWindowOnStateChanged;
          Application.Current.MainWindow.WindowState = WindowState.Minimized;
-         // Raised by hand because a change of WindowState does not refresh CanExecute on its own.
-         if (CanExecuteChanged != null)
-         {
-            CanExecuteChanged(this, EventArgs.Empty);
-         }
       }
 
       private void MainWindowOnStateChanged(object sender, EventArgs e)
