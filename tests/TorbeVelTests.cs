@@ -86,5 +86,62 @@ namespace Tests
             Assert.False(exchange.Model.UpdateAvailable);
             Assert.Null(exchange.Model.AbApiResponseVo);
         }
+
+        [Fact]
+        public async Task UpdatesElementWithOneChildOrOfWrongShapeEndsTheCheck()
+        {
+            var onlyMinor = await CheckForUpdatesAnswered("<response><updates><minor available=\"true\"/></updates></response>");
+            Assert.True(onlyMinor.Model.UpdateAvailable);
+
+            var wrongShape = await CheckForUpdatesAnswered("<response><updates><major available=\"maybe\"/></updates></response>");
+            Assert.False(wrongShape.Model.UpdateAvailable);
+            Assert.True(wrongShape.Model.CheckForUpdates());
+        }
+
+        [Fact]
+        public void NoCheckStartsWhileAnUpdateIsDownloading()
+        {
+            // the monitor's worker runs as long as the process; xunit would wait for it under its context
+            SynchronizationContext.SetSynchronizationContext(null);
+            var portListener = new TcpListener(IPAddress.Loopback, 0);
+            portListener.Start();
+            var port = ((IPEndPoint)portListener.LocalEndpoint).Port;
+            portListener.Stop();
+            var downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+            Directory.CreateDirectory(downloads);
+            var name = $"setup-{Guid.NewGuid():N}.exe";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                InternetAvailableMonitor.DefaultCheckAdress = "127.0.0.1";
+                var model = new AbApiModel { AbApiId = "talnorex", UpdateParameter = new UpdateParameterVo() };
+                Assert.True(SpinWait.SpinUntil(() => model.IsConnectionAvailable, 10000));
+                model.AbApiResponseVo = new AbApiResponseVo
+                {
+                    TimeStamp = DateTimeOffset.Now,
+                    Updates = new UpdatesVo { Major = new UpdateVo { IsAvailable = true, DownloadUrl = $"http://127.0.0.1:{port}/{name}" } }
+                };
+
+                Assert.True(model.Update());
+                Assert.True(model.IsDownloading);
+                Assert.False(model.CheckForUpdates());
+            }
+            Thread.Sleep(500);
+            File.Delete(Path.Combine(downloads, name));
+        }
+
+        [Fact]
+        public void MonitorStartsAgainRightAfterAStop()
+        {
+            // the monitor's worker runs as long as the process; xunit would wait for it under its context
+            SynchronizationContext.SetSynchronizationContext(null);
+            InternetAvailableMonitor.DefaultCheckAdress = "127.0.0.1";
+            var monitor = new InternetAvailableMonitor();
+            monitor.Start();
+            monitor.Stop();
+            monitor.Start();
+            Assert.True(SpinWait.SpinUntil(() => monitor.IsConnectionAvailable, 10000));
+        }
     }
 }

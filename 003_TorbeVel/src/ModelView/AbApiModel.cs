@@ -100,7 +100,7 @@ namespace TorbeVel.ModelView
         public bool CheckForUpdates()
         {
             if (!_monitor.IsConnectionAvailable) return false;
-            if (IsChckingForUpdates) return false;
+            if (IsChckingForUpdates || IsDownloading) return false;
             IsChckingForUpdates = true;
             ThreadPool.QueueUserWorkItem(f =>
             {
@@ -137,13 +137,21 @@ namespace TorbeVel.ModelView
             {
             }
 
-            if (xDocument != null)
+            try
             {
-                ProccesRespone(xDocument);
-                UpdateAvailable = AbApiResponseVo.Updates != null && (AbApiResponseVo.Updates.Major.IsAvailable || AbApiResponseVo.Updates.Minor.IsAvailable);
+                if (xDocument != null)
+                {
+                    ProccesRespone(xDocument);
+                    UpdateAvailable = AbApiResponseVo.Updates != null && (AbApiResponseVo.Updates.Major?.IsAvailable == true || AbApiResponseVo.Updates.Minor?.IsAvailable == true);
+                }
+                else
+                {
+                    UpdateAvailable = false;
+                }
             }
-            else
+            catch (Exception exception)
             {
+                Log.Instance.Debug($"ProccesRespone: {exception}");
                 UpdateAvailable = false;
             }
 
@@ -212,7 +220,7 @@ namespace TorbeVel.ModelView
             _client.DownloadProgressChanged -= ClientOnProgressChanged;
             IsDownloading = false;
             var path = asyncCompletedEventArgs.UserState as string;
-            if (path != null)
+            if (path != null && asyncCompletedEventArgs.Error == null && !asyncCompletedEventArgs.Cancelled)
             {
                 StartNewSetup(path);
             }

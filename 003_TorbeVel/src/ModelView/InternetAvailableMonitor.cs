@@ -45,9 +45,9 @@ namespace TorbeVel.ModelView
 
         private void WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
-            while (!_worker.CancellationPending)
+            while (_monitoring)
             {
-                IsConnectionAvailable = Check();
+                lock (_worker) IsConnectionAvailable = Check();
                 Thread.Sleep(CheckIntervall*1000);
             }
         }
@@ -57,7 +57,7 @@ namespace TorbeVel.ModelView
             if (_monitoring) return;
             _monitoring = true;
             NetworkChange.NetworkAvailabilityChanged += NetworkChangeOnNetworkAvailabilityChanged;
-            _worker.RunWorkerAsync();
+            if (!_worker.IsBusy) _worker.RunWorkerAsync();
         }
 
         public void Stop()
@@ -70,7 +70,7 @@ namespace TorbeVel.ModelView
 
         private void NetworkChangeOnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs networkAvailabilityEventArgs)
         {
-            IsConnectionAvailable = Check();
+            lock (_worker) IsConnectionAvailable = Check();
         }
 
         private static bool Check()
