@@ -17,6 +17,8 @@ namespace PrinoTia.ViewModel
   public static class RegistrationHelper
   {
     private static RegistrationWindow _registrationWindow;
+    // Counts the changes to the registration; a polling loop ends when it changes.
+    private static int _registrationChanges;
     private static ICommand RegistrationSuccessfulCommand { get; set; }
 
     /// <summary>
@@ -69,7 +71,7 @@ namespace PrinoTia.ViewModel
         RegistrationViewModel.Instance.IsChecking--;
         return !onlineLiteReg;
       }
-      catch( System.Net.WebException )
+      catch( Exception exception ) when( exception is System.Net.WebException || exception is TaskCanceledException )
       {
         RegistrationViewModel.Instance.NoInternet = true;
         RegistrationViewModel.Instance.IsChecking--;
@@ -127,12 +129,13 @@ namespace PrinoTia.ViewModel
     }
 
     /// <summary>
-    /// The loop ends only when activation is confirmed.
+    /// The loop ends when activation is confirmed or the registration is changed.
     /// </summary>
     private static async Task InternalCheckActivationPeriodically(int activationLinkCheckInternal)
     {
       var counter = 0;
-      while( true )
+      var registrationChanges = _registrationChanges;
+      while( registrationChanges == _registrationChanges )
       {
         try
         {
@@ -337,11 +340,12 @@ namespace PrinoTia.ViewModel
     }
 
     /// <summary>
-    /// Clears the waiting state and the stored link date, so the form is shown again and a later
-    /// CheckForActivation may start a new loop.
+    /// Clears the waiting state and the stored link date and ends the polling loop, so the form is
+    /// shown again and a later CheckForActivation may start a new loop.
     /// </summary>
     public static void AllowChangeToRegistration()
     {
+      _registrationChanges++;
       RegistrationViewModel.Instance.IsWatingForActivation = false;
       RegistrationApi.ResetActivationLinkDateForProgram(RegistrationViewModel.Instance.AppInformation.AppName);
     }

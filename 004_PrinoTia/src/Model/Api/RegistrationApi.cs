@@ -55,12 +55,12 @@ namespace PrinoTia.Model.Api
 		private const String Obrotia = "Obrotia";
 		public static readonly String UserIdFilePath;
 		private static PrinoTia.Model.DataTransferObjects.Registration? _registration;
-		private static readonly Object SendActivationLinkLock;
+		private static readonly SemaphoreSlim SendActivationLinkLock;
 
 		static RegistrationApi() 
 		{
 			UserIdFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Obrotia, UserIdZipFile);
-			SendActivationLinkLock = new Object();
+			SendActivationLinkLock = new SemaphoreSlim(1, 1);
 		}
 
 		public static User? GetUser() => Registration.User;
@@ -260,7 +260,7 @@ namespace PrinoTia.Model.Api
 
 		public static async Task<Boolean> IsTokenValid()
 		{
-			String token = GetUser()!.Token;
+			String? token = GetUser()?.Token;
 			// ReSharper disable once HeuristicUnreachableCode
 			// ReSharper disable once ConditionIsAlwaysTrueOrFalse
 			if (String.IsNullOrWhiteSpace(token))
@@ -308,7 +308,7 @@ namespace PrinoTia.Model.Api
 		public static String GetSystemToken()
 		{
 			Task.Factory.StartNew (IsTokenValid);
-			return GetUser().Token;
+			return GetUser()?.Token;
 		}
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'ManagementObject.Item[string]' is unsupported on: 'ios', 'maccatalyst', 'tvos'
@@ -365,7 +365,8 @@ namespace PrinoTia.Model.Api
 				requestParameter.Add(TemplateParameter, emailTemplateSwitch);
 
 			// ReSharper disable once HeuristicUnreachableCode
-			if (!Monitor.TryEnter(SendActivationLinkLock))
+			// A semaphore, not a monitor: the request resumes on another thread.
+			if (!SendActivationLinkLock.Wait(0))
 				return false;
 
 			String result;
@@ -374,9 +375,9 @@ namespace PrinoTia.Model.Api
                 result = await InternetHelper.GetRequest(Api, requestParameter, 15000);
 
             }
-			catch(WebException)
+			catch(Exception)
 			{
-				Monitor.Exit(SendActivationLinkLock);
+				SendActivationLinkLock.Release();
 				throw;
 			}
 			// ReSharper disable once InvertIf
@@ -384,19 +385,25 @@ namespace PrinoTia.Model.Api
 			// ReSharper disable once ConditionIsAlwaysTrueOrFalse
 			if (String.IsNullOrWhiteSpace(result) || !result.Contains(ResponseIsvalid))
 			{
-				Monitor.Exit(SendActivationLinkLock);
+				SendActivationLinkLock.Release();
 				return false;
 			}
 			PrinoTia.Model.DataTransferObjects.Program? program = GetProgram(appInfo.AppName);
 			// ReSharper disable once ConditionIsAlwaysTrueOrFalse
 			if (program == null)
 			{
-				program = new PrinoTia.Model.DataTransferObjects.Program();
+				program = new PrinoTia.Model.DataTransferObjects.Program {Name = appInfo.AppName};
 				Registration.Programs.Add(program);
 			}
 			program.LiteRegistration = new LiteRegistration {ActivationLinkSend = DateTime.Now, ActivationLinkSendToEmail = user.Email};
-			StoreRegistration();
-			Monitor.Exit(SendActivationLinkLock);
+			try
+			{
+				StoreRegistration();
+			}
+			finally
+			{
+				SendActivationLinkLock.Release();
+			}
 			return true;
 		}
 
@@ -427,10 +434,11 @@ namespace PrinoTia.Model.Api
 			PrinoTia.Model.DataTransferObjects.Program? program = GetProgram(name);
 			if (program == null)
 				return false;
-			// ReSharper disable once PossibleNullReferenceException
+			if (program.LiteRegistration == null)
+				return true;
 			program.LiteRegistration.ActivationLinkSend = DateTime.MinValue;
-			// ReSharper disable once PossibleNullReferenceException
 			program.LiteRegistration.ActivationLinkSendToEmail = null;
+			StoreRegistration();
 			return true;
 		}
 

@@ -26,7 +26,11 @@ namespace PrinoTia.ViewModel.Commands
       Task.Factory.StartNew( () => RegistrationApi.ResetPassword( email ) );
       // Further requests are refused until the Timeout completes.
       _canExecuteAgain = false;
-      new Timeout(5000, true).OnComplete(timeout => _canExecuteAgain = true);
+      new Timeout(5000, true).OnComplete(timeout =>
+      {
+        _canExecuteAgain = true;
+        CanExecuteChanged?.Invoke( this, EventArgs.Empty );
+      });
       CanExecuteChanged?.Invoke( this, EventArgs.Empty );
     }
 
