@@ -125,6 +125,44 @@ namespace Tests
         }
 
         [Fact]
+        public void IdFileThatAnotherProgramReadsIsReadAndSynced()
+        {
+            var id = SyncApi.SyncApi.GetReplicaId(_right);
+            File.WriteAllText(Path.Combine(_left, "a.txt"), "a");
+
+            using (new FileStream(Path.Combine(_right, "TalnoRexFolderId"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(id, SyncApi.SyncApi.GetReplicaId(_right));
+                Assert.True(Run(SyncDirection.Upload).Success);
+            }
+            Assert.True(File.Exists(Path.Combine(_right, "a.txt")));
+        }
+
+        [Fact]
+        public void PairThatCannotSyncEndsTheJobWithoutSuccess()
+        {
+            var metadata = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                "Obrotia", "SyncApi", SyncApi.SyncApi.GetReplicaId(_left).ToString(), "filesync.metadata");
+            Directory.CreateDirectory(Path.GetDirectoryName(metadata));
+            File.WriteAllText(metadata, "not the provider's metadata");
+            try
+            {
+                var job = Run(SyncDirection.Upload);
+                Assert.False(job.Success);
+                Assert.Equal(SyncApi.SyncApi.StatusError, job.StatusMessage);
+            }
+            finally
+            {
+                File.Delete(metadata);
+            }
+
+            Assert.True(SyncApi.SyncApi.DeleteReplicaId(SyncApi.SyncApi.GetReplicaId(_right).ToString(), _right));
+            var withoutId = Run(SyncDirection.Upload);
+            Assert.False(withoutId.Success);
+            Assert.Equal(SyncApi.SyncApi.StatusError, withoutId.StatusMessage);
+        }
+
+        [Fact]
         public void DeleteReplicaIdRefusesAFolderWithAnotherId()
         {
             var id = SyncApi.SyncApi.GetReplicaId(_left).ToString();

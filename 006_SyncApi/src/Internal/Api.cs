@@ -31,7 +31,7 @@ namespace SyncApi.Internal
             var path = Path.GetFullPath(guidPath + Path.DirectorySeparatorChar + ReplicaIdFile);
 
             if (File.Exists(path))
-                using (var stream = Stream.Synchronized(File.Open(path, FileMode.Open)))
+                using (var stream = Stream.Synchronized(File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 using (var reader = new StreamReader(stream))
                     return new Guid(reader.ReadLine());
 

@@ -47,6 +47,7 @@ namespace SyncApi.Internal
         private int _progressSyncs;
         private int _total;
         private int _progress;
+        private bool _failed;
         private CancellationTokenSource _cancelWaitingToken;
 
         public void Start()
@@ -62,12 +63,13 @@ namespace SyncApi.Internal
                     Job.ErrorsDictionary = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SyncError>>();
 
                     Job.Success = false;
+                    _failed = false;
                     _progressSyncs = 0;
                     _totalSyncs = syncEntries.Count;
                     Job.Progress = 0.0;
                     Job.StatusMessage = SyncApi.StatusPreparing;
                     // Counters restart for each folder pair. _progressSyncs is 1-based, so the
-                    // first of 4 pairs has weight 0.25.
+                    // first of 4 pairs covers 0 to 25%.
                     foreach (var syncEntry in syncEntries)
                     {
                         _total = 0;
@@ -83,8 +85,9 @@ namespace SyncApi.Internal
                         Sync(syncEntry.GetSource(), syncEntry.GetSink());
 
                     }
-                    // Success is reported only when no cancellation arrived during the run.
-                    Job.Success = !((CancellationTokenSource) token).IsCancellationRequested;
+                    // Success is reported only when no pair failed and no cancellation arrived
+                    // during the run.
+                    Job.Success = !_failed && !((CancellationTokenSource) token).IsCancellationRequested;
                     Finished();
                 }, _token))
             {
@@ -108,12 +111,13 @@ namespace SyncApi.Internal
                     Job.StatusMessage = SyncApi.StatusCanceling;
                     _token.Cancel();
                     // Polls every 250 ms until Canceld signals the waiting token after teardown,
-                    // so the job is removed only once the handlers are unhooked.
+                    // so the job is removed only once the handlers are unhooked, or until the run
+                    // has ended without seeing the cancellation.
                     var waitingTask = new System.Threading.Tasks.Task(() =>
                         {
                             while (true)
                             {
-                                if (_cancelWaitingToken.IsCancellationRequested)
+                                if (_cancelWaitingToken.IsCancellationRequested || !Job.IsSyncing)
                                 {
                                     return;
                                 }
@@ -147,7 +151,7 @@ namespace SyncApi.Internal
 
             // Up to five tries, 5 s apart, to read both replica ids while a folder may be
             // unreachable. A missing id file gives Guid.Empty without an exception, so it is not
-            // retried and leads to the throw below.
+            // retried and fails this pair below.
             for (var i = 0; i < 5; i++)
             {
                 if (_token.IsCancellationRequested)
@@ -171,7 +175,10 @@ namespace SyncApi.Internal
 
             if (sourceGuid == Guid.Empty || sinkGuid == Guid.Empty)
             {
-                throw new Exception("Could not access replica id for sink or source");
+                // Could not access replica id for sink or source.
+                Job.StatusMessage = SyncApi.StatusError;
+                _failed = true;
+                return;
             }
 
             // TryToSync returns true only when replica metadata is in use elsewhere. In that case
@@ -281,9 +288,9 @@ namespace SyncApi.Internal
                     Direction = ConvertDirectionEnum(Job.GetDirection())
                 };
 
-                this._syncOrchestrator.Synchronize();
                 this._syncOrchestrator.SessionProgress += this.SyncOrchestratorOnSessionProgress;
                 this._syncOrchestrator.StateChanged += this.SyncOrchestratorOnStateChanged;
+                this._syncOrchestrator.Synchronize();
             }
             catch (ReplicaMetadataInUseException)
             {
@@ -294,8 +301,9 @@ namespace SyncApi.Internal
             }
             catch (Exception)
             {
-                // Any other failure ends the attempt without a retry.
+                // Any other failure ends the attempt without a retry and the run without success.
                 Job.StatusMessage = SyncApi.StatusError;
+                _failed = true;
             }
             finally
             {
@@ -452,10 +460,10 @@ namespace SyncApi.Internal
                 return;
             }
             // Example: with _total 50, the tenth change gives 20%. As the second of 4 pairs
-            // (weight 0.5), Job.Progress becomes 10.
+            // (25 to 50%), Job.Progress becomes 30.
             var syncPercentage = (Math.Min(100, (100 / (double)_total) * ++_progress));
-            var currentSyncPart = 1d / (double)_totalSyncs * _progressSyncs;
-            Job.Progress = Math.Min(100, (syncPercentage * currentSyncPart));
+            var currentSyncPart = 1d / (double)_totalSyncs;
+            Job.Progress = Math.Min(100, (100d * (_progressSyncs - 1) + syncPercentage) * currentSyncPart);
             
         }
 
@@ -509,7 +517,7 @@ namespace SyncApi.Internal
             if (File.Exists(fileName))
             {
                 using (
-                    var stream = Stream.Synchronized(File.Open(fileName, FileMode.Open))
+                    var stream = Stream.Synchronized(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     )
                 {
                     using (var sr = new StreamReader(stream))
