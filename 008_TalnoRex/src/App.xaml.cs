@@ -273,8 +273,9 @@ namespace TalnoRex
             {
                 Affiliate = MainModel.Instance.Settings.Affiliate,
                 Exception = exception,
-                // Read on the dispatcher: the exception may come from a worker thread.
-                WindowState =  Current.Dispatcher.Invoke(() => Current.MainWindow.WindowState.ToString()),
+                // Read on the dispatcher: the exception may come from a worker thread, and in silent
+                // mode there may be no main window yet.
+                WindowState =  Current.Dispatcher.Invoke(() => Current.MainWindow?.WindowState.ToString()),
                 AppState = MainModel.Instance.StateModel.AppState.ToString(),
                 Application = MainModel.Instance.Settings.AppTitle,
                 Version = MainModel.Instance.Settings.Version,

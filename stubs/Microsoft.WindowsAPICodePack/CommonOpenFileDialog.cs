@@ -40,6 +40,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     /// </summary>
     public class CommonOpenFileDialog : CommonFileDialog
     {
+        /// <summary>
+        /// The program always picks folders; the stand-in shows the folder dialog either way.
+        /// </summary>
+        public bool IsFolderPicker { get; set; }
+
         public override CommonFileDialogResult ShowDialog()
         {
             using (var dialog = new FolderBrowserDialog

@@ -44,7 +44,7 @@ namespace TalnoRex.Util
             }
 
             var newModel = e.NewValue as AbstractModel;
-            var oldModel = e.NewValue as AbstractModel;
+            var oldModel = e.OldValue as AbstractModel;
 
             if (oldModel != null)
             {
@@ -59,9 +59,10 @@ namespace TalnoRex.Util
             if(frameworkElement.Visibility != Visibility.Visible)
             {
                 newModel.Deactivate();
+                return;
             }
 
-            oldModel.Deactivate();
+            newModel.Activate();
         }
 
         /// <summary>

@@ -86,6 +86,7 @@ namespace TalnoRex.Util
          using (var folderBrowserDialog = new CommonOpenFileDialog())
          {
             folderBrowserDialog.EnsurePathExists = true;
+            folderBrowserDialog.IsFolderPicker = true;
             folderBrowserDialog.Title = title;
             folderBrowserDialog.InitialDirectory = SysEnv.GetFolderPath(SysEnv.SpecialFolder.History);
             if (folderBrowserDialog.ShowDialog() == CommonFileDialogResult.Ok)

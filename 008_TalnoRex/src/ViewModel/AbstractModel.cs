@@ -65,10 +65,12 @@ namespace TalnoRex.ViewModel
 
             Progress = MinProgress;
 
-            // State stays Invalid if the work item is not queued.
-            if (ThreadPool.QueueUserWorkItem(param => FetchModel()))
+            // Set before the work item runs, so a quick fetch's final state is not overwritten.
+            // State goes back to Invalid if the work item is not queued.
+            State = ModelState.Fetching;
+            if (!ThreadPool.QueueUserWorkItem(param => FetchModel()))
             {
-                State = ModelState.Fetching;
+                State = ModelState.Invalid;
             }
         }
 
@@ -85,9 +87,10 @@ namespace TalnoRex.ViewModel
 
             Progress = MinProgress;
 
-            if (ThreadPool.QueueUserWorkItem(param => StoreModel()))
+            State = ModelState.Storing;
+            if (!ThreadPool.QueueUserWorkItem(param => StoreModel()))
             {
-                State = ModelState.Storing;
+                State = ModelState.Invalid;
             }
         }
 

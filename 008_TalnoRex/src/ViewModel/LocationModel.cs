@@ -168,8 +168,7 @@ namespace TalnoRex.ViewModel
             // job or a standard folder still refers to.
             UserLocations = GetUsedUserLocations();
 
-            StoreLocations();
-            return true;
+            return StoreLocations();
         }
         
         public void CheckLocationsOfCurrentJob()
@@ -383,8 +382,9 @@ namespace TalnoRex.ViewModel
                 var x = new XmlSerializer(typeof(List<LocationVo>));
                 x.Serialize(storeWriter, UserLocations);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Instance.Fatal("StoreLocations: " + e);
                 return false;
             }
             finally
@@ -455,8 +455,9 @@ namespace TalnoRex.ViewModel
             {
                 var returnList = new ArrayList();
                 // A new list is built on every call, with user locations listed before the
-                // defaults.
-                returnList.AddRange(UserLocations);
+                // defaults. CreateNewLocation keeps the defaults among the user locations too, so
+                // those are listed once, as defaults.
+                returnList.AddRange(UserLocations.Where(location => !DefaultWindowsLocations.Contains(location)).ToList());
                 returnList.AddRange(DefaultWindowsLocations);
                 return returnList;
             }

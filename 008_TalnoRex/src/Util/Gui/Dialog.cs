@@ -99,6 +99,7 @@ namespace TalnoRex.Util.Gui
             using (var dialog = new CommonOpenFileDialog())
             {
                 dialog.EnsurePathExists = true;
+                dialog.IsFolderPicker = true;
                 dialog.Title = title;
                 dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.History);
                 if (dialog.ShowDialog() == CommonFileDialogResult.Ok)

@@ -71,28 +71,21 @@ namespace TalnoRex.View.Controls
       if (dependencyPropertyChangedEventArgs.OldValue != null)
       {
         var jobVo = dependencyPropertyChangedEventArgs.OldValue as SyncJobVo;
-        if (jobVo == null)
+        // An old context that is not a SyncJobVo has no handler to remove.
+        if (jobVo != null)
         {
-          // Old and new contexts that are not a SyncJobVo are ignored silently. A null old context
-          // is skipped.
-          return;
+          jobVo.PropertyChanged -= JobOnPropertyChanged;
         }
-        jobVo.PropertyChanged -= JobOnPropertyChanged;
       }
-      if (dependencyPropertyChangedEventArgs.NewValue != null)
+      // A new context that is null or not a SyncJobVo leaves the control without a job, so no
+      // click changes the previous one.
+      _dataContext = dependencyPropertyChangedEventArgs.NewValue as SyncJobVo;
+      if (_dataContext == null)
       {
-        var jobVo = dependencyPropertyChangedEventArgs.NewValue as SyncJobVo;
-        if (jobVo == null)
-        {
-          return;
-        }
-
-        _dataContext = jobVo;
-
-        jobVo.PropertyChanged += JobOnPropertyChanged;
+        return;
       }
-      // UpdateDirections reads _dataContext.Direction without a null check, so it throws if no
-      // SyncJobVo has been assigned yet. For example, this happens when the first context is null.
+
+      _dataContext.PropertyChanged += JobOnPropertyChanged;
       UpdateDirections();
     }
 

@@ -128,8 +128,8 @@ namespace TalnoRex.View.Controls
             get { return _groupId; }
             set
             {
-                // Leaving the old group: unhook the other members' handlers from this control's
-                // event before joining the new one.
+                // Leaving the old group: unhook this control and the other members from each
+                // other's events before joining the new one.
                 if (_groupId != null)
                 {
                     ArrayList groupControls;
@@ -145,10 +145,8 @@ namespace TalnoRex.View.Controls
                         {
                             foreach (var otherControl in groupControls.Cast<DropDownControl>().Where(control => !Equals(control, this)))
                             {
-                                // Only this control's SelectionsChanged loses the other members'
-                                // handlers. Their own events keep this control's handler, so this
-                                // control can still be notified by its old group.
                                 otherControl.SelectionsChanged -= SelectionChangedInGroup;
+                                SelectionsChanged -= otherControl.SelectionChangedInGroup;
                             }
                         }
                     }
@@ -171,15 +169,12 @@ namespace TalnoRex.View.Controls
                 }
                 controls.Add(this);
 
-                // Wires every pair in both directions. Pairs that were already wired get a further
-                // subscription on each join, so earlier members can be notified more than once per
-                // change; the handler only recomputes visibility, so repeats give the same result.
-                foreach (var control in controls.Cast<DropDownControl>())
+                // Wires the joining control with every other member in both directions, once each,
+                // so leaving can unhook every subscription again.
+                foreach (var otherControl in controls.Cast<DropDownControl>().Where(otherControl => !Equals(this, otherControl)))
                 {
-                    foreach (var otherControl in controls.Cast<DropDownControl>().Where(otherControl => !Equals(control, otherControl)))
-                    {
-                        otherControl.SelectionsChanged += control.SelectionChangedInGroup;
-                    }
+                    otherControl.SelectionsChanged += SelectionChangedInGroup;
+                    SelectionsChanged += otherControl.SelectionChangedInGroup;
                 }
                 
             }
@@ -493,9 +488,9 @@ namespace TalnoRex.View.Controls
             if (_isOpen)
             {
                 // Jumps straight to the final height without animating; ArrangeOverride calls this
-                // after layout.
-                UpdateMaskHeight(
-                Math.Min(PopupInnerContainer.DesiredSize.Height, PopupInnerContainer.ActualHeight) - 1)
+                // after layout, having capped Mask at the space below the button.
+                UpdateMaskHeight(Math.Min(Mask.Height,
+                Math.Min(PopupInnerContainer.DesiredSize.Height, PopupInnerContainer.ActualHeight) - 1))
                 ;
             }
             else

@@ -117,8 +117,9 @@ namespace TalnoRex.View.Controls
         public void ShowContent(UIElement element)
         {
             // Order matters here. SlideOut must read _currentSlide before SlideIn calls Show,
-            // which makes the new element the current slide.
-            SlideOut(_currentSlide, OppositeDirection(SlideDirection), 0.4);
+            // which makes the new element the current slide. SlideOut takes the direction the new
+            // view enters from and moves the old one to the other side.
+            SlideOut(_currentSlide, SlideDirection, 0.4);
             SlideIn(element, SlideDirection, 0.4);
         }
 
@@ -171,6 +172,7 @@ namespace TalnoRex.View.Controls
             // in a new transform, so an earlier slide on this element keeps no hold on it.
             ArtefactAnimator.StopEase(element.RenderTransform);
             Show(element);
+            SetZIndex(element, GetPostion(Position.Foreground));
             switch (direction)
             {
                 case Direction.Top:

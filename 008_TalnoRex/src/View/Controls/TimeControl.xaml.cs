@@ -156,8 +156,10 @@ namespace TalnoRex.View.Controls {
             // Marking the key handled stops the TextBox inserting the character itself. Keys that
             // are not digits, deletion or arrow keys are simply swallowed.
             e.Handled = true;
-            if( HandleDeletion(HoursTextBox, e.Key, null, MinutesTextBox) )
+            if( HandleDeletion(HoursTextBox, e.Key, null, MinutesTextBox) ) {
+                UpdateDatacontextValue();
                 return;
+            }
             if( HandleNavigation(HoursTextBox, e.Key, null, MinutesTextBox) )
                 return;
             int value = HandleKey(e.Key);
@@ -210,8 +212,10 @@ namespace TalnoRex.View.Controls {
         /// </summary>
         private void MinutesTextBox_OnPreviewKeyDown(object sender, KeyEventArgs e) {
             e.Handled = true;
-            if( HandleDeletion(MinutesTextBox, e.Key, HoursTextBox, null) )
+            if( HandleDeletion(MinutesTextBox, e.Key, HoursTextBox, null) ) {
+                UpdateDatacontextValue();
                 return;
+            }
             if( HandleNavigation(MinutesTextBox, e.Key, HoursTextBox, null) )
                 return;
             int value = HandleKey(e.Key);
@@ -240,7 +244,7 @@ namespace TalnoRex.View.Controls {
         /// Deletion never shortens the text. It sets the digit to 0, so both boxes always keep two
         /// characters. Backspace at the start of minutes continues into the hours box's last digit.
         /// The recursive call passes no neighbours, so the focus jump happens only once. The
-        /// settings are not updated here.
+        /// settings are not updated here but by the key handlers.
         /// </summary>
         private bool HandleDeletion([NotNull] TextBox textBox, Key key, TextBox leftNeighbourBox = null, TextBox rightNeighbourbox = null) {
             if( key == Key.Back ) { // Backspace

@@ -54,8 +54,8 @@ namespace TalnoRex.ViewModel.Commands
             var entry = parameter as SyncEntryVo;
             if (entry == null)
             {
-                // Unlike the add command, a null parameter throws here instead of returning false.
-                throw new ArgumentException();
+                // A parameter whose binding has not resolved yet is not an entry of the job.
+                return false;
             }
 
             return MainModel.Instance.SyncJobsModel.CurrentJob.SyncEntries.Contains(entry);

@@ -59,7 +59,8 @@ namespace TalnoRex.ViewModel.Commands
                         continue;
                 }
 
-                var startJob = new StartSyncJobCommand();
+                // The shared command: each instance stays subscribed to the locations for good.
+                var startJob = Commands.StartSyncJobCommand;
                 if (startJob.CanExecute(job))
                     startJob.Execute(job);
             }

@@ -13,8 +13,8 @@ namespace TalnoRex.ViewModel.Commands
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods")]
         public StartSyncJobCommand()
         {
-            // Future user locations are subscribed when LocationModel changes; the handler adds
-            // again to locations already subscribed, so those get more than one handler.
+            // Future user locations are subscribed when LocationModel changes; locations already
+            // subscribed keep one handler.
             MainModel.Instance.LocationModel.PropertyChanged += LocationModelOnPropertyChanged;
             foreach (LocationVo userLocation in MainModel.Instance.LocationModel.UserLocations)
             {
@@ -35,6 +35,7 @@ namespace TalnoRex.ViewModel.Commands
         {
             foreach (LocationVo userLocation in MainModel.Instance.LocationModel.UserLocations)
             {
+                userLocation.PropertyChanged -= UserLocationOnPropertyChanged;
                 userLocation.PropertyChanged += UserLocationOnPropertyChanged;
             }
         }

@@ -24,7 +24,11 @@ namespace TalnoRex.ViewModel.Converter
         [NotNull]
         public object Convert(object value, [NotNull] Type targetType, object parameter, [NotNull] CultureInfo culture)
         {
-            // A null value throws here, because Convert has no null check.
+            // No device chosen yet gives no item, as in the sibling converters.
+            if (value == null)
+            {
+                return null;
+            }
             if (value.GetType() == typeof (DeviceVo))
             {
                 return ConvertDeviceVoToKeyValue(value as DeviceVo);
@@ -120,8 +124,7 @@ namespace TalnoRex.ViewModel.Converter
             {
                 var values = value as ThreadSafeObservableCollection<KeyValue>;
                 if (!(value is ThreadSafeObservableCollection<KeyValue>)) throw new NotImplementedException();
-                // This branch returns device lookups by key, not Automations values.
-                return values.Select(ConvertKeyValueToDeviceVo).ToList();
+                return values.Select(ConvertKeyValueToAutomations).ToList();
             }
             throw new NotImplementedException();
         }
@@ -129,8 +132,10 @@ namespace TalnoRex.ViewModel.Converter
         [NotNull]
         private static DeviceVo ConvertKeyValueToDeviceVo(KeyValue keyValue)
         {
+            // A cleared selection and keys that were never converted return null.
+            if (keyValue == null)
+                return null;
             DeviceVo deviceVo;
-            // Keys that were never converted return null.
             HashMap.TryGetValue(keyValue.Key, out deviceVo);
             return deviceVo;
         }

@@ -66,17 +66,17 @@ namespace TalnoRex.ViewModel.Converter
                 HashMap.Add(location.FolderId, location);
 
             // The default label is the location's ToString; it is replaced only when its path is
-            // part of a Windows special folder path.
+            // a Windows special folder's path.
             var id = location.ToString();
 
                 if (!string.IsNullOrWhiteSpace(location.Path))
                 {
                     foreach (Environment.SpecialFolder windowsSpecialFolder in LocationModel.WindowsSpecialFolders)
                     {
-                        // The check is whether the special folder path contains location.Path, so
-                        // a short path such as a drive root matches the first special folder that
-                        // lies under it.
-                        if (!Environment.GetFolderPath(windowsSpecialFolder).Contains(location.Path)) continue;
+                        // location.Path is root-relative, so it is compared with the special
+                        // folder path after its first separator, as LocationModel does.
+                        var specialFolderPath = Environment.GetFolderPath(windowsSpecialFolder);
+                        if (!string.Equals(specialFolderPath.Substring(specialFolderPath.IndexOf(System.IO.Path.DirectorySeparatorChar) + 1), location.Path)) continue;
                         id = "SpecialFolder" + windowsSpecialFolder;
                         try
                         {

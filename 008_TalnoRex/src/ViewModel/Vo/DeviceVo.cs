@@ -28,7 +28,7 @@ namespace TalnoRex.ViewModel.Vo
 
         /// <summary>
         /// Copies public properties via setters, raising change events on the new object, then
-        /// replaces the shared LogicalDisk with its own clone; a null LogicalDisk throws.
+        /// replaces the shared LogicalDisk with its own clone; a device without one keeps none.
         /// </summary>
         public DeviceVo GetClone()
         {
@@ -37,7 +37,7 @@ namespace TalnoRex.ViewModel.Vo
             {
                 typeof(DeviceVo).GetProperty(propInfo).SetValue(deviceNew, typeof(DeviceVo).GetProperty(propInfo).GetValue(this, null), null);
             }
-            deviceNew._logicalDisk = _logicalDisk.GetClone();
+            deviceNew._logicalDisk = _logicalDisk?.GetClone();
             return deviceNew;
 
         }

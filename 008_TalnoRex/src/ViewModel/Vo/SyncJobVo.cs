@@ -321,10 +321,9 @@ namespace TalnoRex.ViewModel.Vo
         
         public override int GetHashCode()
         {
-            // Mixes more fields than Equals uses, so jobs that are equal by Id can hash
-            // differently if their other fields differ. Id % int.MaxValue keeps the cast to int
-            // from overflowing.
-            return (int)(Id % int.MaxValue) + (Name == null ? 0 : Name.GetHashCode()) + (LeftLocation == null ? 0 : LeftLocation.GetHashCode()) + (RightLocation == null ? 0 : RightLocation.GetHashCode()) + Direction.GetHashCode();
+            // Uses Id alone, as Equals does, so a job renamed or moved keeps its hash.
+            // Id % int.MaxValue keeps the cast to int from overflowing.
+            return (int)(Id % int.MaxValue);
         }
 
         public static bool operator ==(SyncJobVo lhs, SyncJobVo rhs)
