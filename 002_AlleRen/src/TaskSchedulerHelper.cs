@@ -29,10 +29,12 @@ namespace AlleRen
             try
             {
                 // "Schedule" is the service name of the Windows Task Scheduler.
-                var scheduleService = new ServiceController("Schedule");
-                scheduleService.Refresh();
+                using (var scheduleService = new ServiceController("Schedule"))
+                {
+                    scheduleService.Refresh();
 
-                return scheduleService.Status == ServiceControllerStatus.Running;
+                    return scheduleService.Status == ServiceControllerStatus.Running;
+                }
             }
             catch (Exception)
             {
@@ -79,15 +81,18 @@ namespace AlleRen
             {
                 using (var ts = new TaskService())
                 {
-                    // This runs before the version check, so on older systems it can throw, and
-                    // the throw is caught below as false. GetFolder returns null when the vendor
-                    // folder does not exist yet.
-                    var folder = GetFolder(ts, appInformation.CompanyName);                    
+                    TaskFolder folder;
 
-                    // win 7
+                    // win 7: CreateTask registered in the root folder, and older schedulers have
+                    // no folders to look up.
                     if (WindowsVersionHelper.Version == WindowsVersion.Win7 || ts.HighestSupportedVersion <= new Version(1, 2))
                     {
                         folder = ts.RootFolder;
+                    }
+                    else
+                    {
+                        // GetFolder returns null when the vendor folder does not exist yet.
+                        folder = GetFolder(ts, appInformation.CompanyName);
                     }
 
                     // When the folder is missing on a newer system, folder is null and the call
