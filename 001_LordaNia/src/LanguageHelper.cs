@@ -20,6 +20,7 @@ namespace LordaNia
 	{
 		private static LanguageHelper _reference;
 		private static readonly object LockObject = new object();
+		private static readonly object SwitchLock = new object();
 		private Dictionary<string, List<LanguageMeta>> _languages;
 		private Dictionary<string, Dictionary<string, string>> _defaultEntries;
 		private Dictionary<string, ResourceDictionary> _localizedInformationEntries;
@@ -74,9 +75,10 @@ namespace LordaNia
 			// itself may return null when no language files were found.
 			language = string.IsNullOrWhiteSpace(language) ? GetBestInitialLanguage() : language;
 			// SetLanguage returns false when no language files exist for the main assembly or no
-			// best match is found; initialization is then finished with a null language so
-			// subscribers are still told setup ended.
-			if (!SetLanguage(language, true))
+			// best match is found, and no language is chosen when nothing matches the culture;
+			// initialization is then finished with a null language so subscribers are still told
+			// setup ended.
+			if (string.IsNullOrWhiteSpace(language) || !SetLanguage(language, true))
 			{
 				OnInitializationFinished(null);
 			}
@@ -131,7 +133,11 @@ namespace LordaNia
 
 			// The translation runs on a worker task; the change event is raised after it whether
 			// or not the task faulted.
-			Task.Factory.StartNew(() => SetLanguageForSpecificDictionary(SelectedLanguage.LanguageName, dict, referencedLanguageMeta))
+			Task.Factory.StartNew(() =>
+				{
+					lock (SwitchLock)
+						SetLanguageForSpecificDictionary(SelectedLanguage.LanguageName, dict, referencedLanguageMeta);
+				})
 				.ContinueWith(e =>
 				{
 					OnLanguageChanged(SelectedLanguage);
@@ -145,8 +151,9 @@ namespace LordaNia
 		/// </summary>
 		private static ResourceDictionary GetLocalizedInformation()
 		{
-			var dictionary = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source.ToString() == "pack://application:,,,/LordaNia;component/Resources/LocalizedInformation/LocalizedInformation.xaml");
-			var abstractDict = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source.ToString() ==
+			// An inline merged dictionary has no Source and matches neither.
+			var dictionary = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source?.ToString() == "pack://application:,,,/LordaNia;component/Resources/LocalizedInformation/LocalizedInformation.xaml");
+			var abstractDict = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source?.ToString() ==
 						   "pack://application:,,,/" + Assembly.GetEntryAssembly().GetName().Name + ";component/Resources/LocalizedInformation/LocalizedInformation.xaml");
 
 			if (dictionary == null)
@@ -643,7 +650,8 @@ namespace LordaNia
 		{
 			if (string.IsNullOrEmpty(lang)) return;
 			if (referencedDictionary == null) return;
-			if (meta == null) return;
+			// An assembly without language files, as one added at run time may be, stays as it is.
+			if (meta == null || !_languages.ContainsKey(meta.AssemblyName)) return;
 
 			Dictionary<string, string> defaultDict = null;
 			if (_defaultEntries.ContainsKey(meta.AssemblyName))
@@ -764,15 +772,26 @@ namespace LordaNia
 
 		private void SetLanguage(string lang, string localizedInformationLang, bool isInit)
 		{
-			SetAllLanguageDictionaries(lang);
-			SetLocalizedInformationLanguage(localizedInformationLang);
-
-			if (isInit)
+			try
 			{
-				OnInitializationFinished(SelectedLanguage);
+				// One switch at a time, so a later one replaces the dictionaries the earlier one
+				// merged.
+				lock (SwitchLock)
+				{
+					SetAllLanguageDictionaries(lang);
+					SetLocalizedInformationLanguage(localizedInformationLang);
+				}
 			}
+			finally
+			{
+				// Raised even when a language file failed to load, so initialization still ends.
+				if (isInit)
+				{
+					OnInitializationFinished(SelectedLanguage);
+				}
 
-			OnLanguageChanged(SelectedLanguage);
+				OnLanguageChanged(SelectedLanguage);
+			}
 		}
 
 		private void SetLocalizedInformationLanguage(string lang)
@@ -863,8 +882,8 @@ namespace LordaNia
 				}
 			}
 
-			// Throws when none of the culture or English fallbacks exist among the language files.
-			return selectedLanguage.LanguageName;
+			// Null when none of the culture or English fallbacks exist among the language files.
+			return selectedLanguage?.LanguageName;
 		}
 		#endregion
 	}
