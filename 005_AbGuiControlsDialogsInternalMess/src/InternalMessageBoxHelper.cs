@@ -52,6 +52,10 @@ namespace AbGui.Controls.Dialogs.InternalMessageBox
                 throw new ApplicationException("This error should not occur. InternalMessageBoxViewModel not set as InternalMessageBox DataContext!");
             }
 
+            // A control shown before without a click gives way to the standard layout.
+            messageBox.ExtendedControlGrid.Visibility = Visibility.Collapsed;
+            messageBox.ExtendedControlGrid.Children.Clear();
+            messageBox.StandardGrid.Visibility = Visibility.Visible;
             vm.Title = title;
             vm.Text = text;
             vm.Image = image;
@@ -99,8 +103,10 @@ namespace AbGui.Controls.Dialogs.InternalMessageBox
             }
 
             // Swaps the standard text layout for the caller's control. The control is added as a
-            // panel child, so it must not already have a parent.
+            // panel child, so it must not already have a parent; a control shown before without a
+            // click is removed.
             messageBox.StandardGrid.Visibility = Visibility.Collapsed;
+            messageBox.ExtendedControlGrid.Children.Clear();
             messageBox.ExtendedControlGrid.Children.Add(control);
             messageBox.ExtendedControlGrid.Visibility = Visibility.Visible;
 
