@@ -119,9 +119,11 @@ namespace TalnoRex.ViewModel
 
                 // A new language starts a fetch even when the model is not active. Setting the
                 // same language does not reload.
-                if (ThreadPool.QueueUserWorkItem(param => FetchModel()))
+                // Set before the work item runs, so a quick fetch's final state is not overwritten.
+                State = ModelState.Fetching;
+                if (!ThreadPool.QueueUserWorkItem(param => FetchModel()))
                 {
-                    State = ModelState.Fetching;
+                    State = ModelState.Invalid;
                 }
             }
         }

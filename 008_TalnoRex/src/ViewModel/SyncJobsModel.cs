@@ -368,31 +368,31 @@ namespace TalnoRex.ViewModel
 			StreamReader fileStreamReader = null;
 			try
 			{
-				// If the folder is missing there is nothing stored yet; returning early also skips
-				// the id reset and the event hookups below.
-				if (!Directory.Exists(FilePath))
-					return true;
-
-				fileStreamReader = new StreamReader(Path.Combine(FilePath, XmlFileName));
-
-				// Construct an instance of the XmlSerializer with the type
-				// of object that is being deserialized.
-				var fs = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
-
-
-				// Call the Deserialize method to restore the object's state.)
-				var newJobs = fs.Deserialize(fileStreamReader) as ThreadSafeObservableCollection<SyncJobVo>;
-
-				if (newJobs == null || newJobs.Count == 0)
+				// If the folder is missing there is nothing stored yet to read; the id reset and the
+				// event hookups below still run.
+				if (Directory.Exists(FilePath))
 				{
-					InitilaizeWithNoStoredJobs();
-				}
-				else
-				{
-					SyncJobs.Clear();
-					foreach (SyncJobVo jobs in newJobs)
+					fileStreamReader = new StreamReader(Path.Combine(FilePath, XmlFileName));
+
+					// Construct an instance of the XmlSerializer with the type
+					// of object that is being deserialized.
+					var fs = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
+
+
+					// Call the Deserialize method to restore the object's state.)
+					var newJobs = fs.Deserialize(fileStreamReader) as ThreadSafeObservableCollection<SyncJobVo>;
+
+					if (newJobs == null || newJobs.Count == 0)
 					{
-						SyncJobs.Add(jobs);
+						InitilaizeWithNoStoredJobs();
+					}
+					else
+					{
+						SyncJobs.Clear();
+						foreach (SyncJobVo jobs in newJobs)
+						{
+							SyncJobs.Add(jobs);
+						}
 					}
 				}
 

@@ -71,8 +71,11 @@ namespace TalnoRex.View.Controls
           MouseEnter += OnMouseEnter;
           MouseLeave += OnMouseLeave;
         }
-        // Image resource names carry a "Small" suffix, so a size change has to reload the image.
+        // Image resource names carry a "Small" suffix, so a size change has to reload the image,
+        // and the tint depends on the size too.
         UpdateImage();
+        if (_dataContext != null)
+          UpdateColor();
         OnPropertyChanged();
       }
     }

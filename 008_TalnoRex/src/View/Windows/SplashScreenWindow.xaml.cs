@@ -98,8 +98,9 @@ namespace TalnoRex.View.Windows
             {
                 return;
             }
-            // The handler is not removed here; a later AppState change calls Close on a window
-            // that is already closed.
+            // The handler is removed, so the state model neither keeps the closed window nor closes
+            // it again.
+            myState.PropertyChanged -= StateModelOnPropertyChanged;
             this.Close();
         }
 

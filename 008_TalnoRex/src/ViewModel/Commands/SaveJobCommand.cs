@@ -77,8 +77,8 @@ namespace TalnoRex.ViewModel.Commands
 
         private bool IsFolderEmpty(string path)
         {
-            // A blank path counts as not empty, so no warning is shown for it.
-            return !string.IsNullOrWhiteSpace(path) && SyncApi.SyncApi.IsFolderEmpty(path);
+            // A blank path counts as empty, so no warning is shown for it.
+            return string.IsNullOrWhiteSpace(path) || SyncApi.SyncApi.IsFolderEmpty(path);
         }
 
         public bool IsNotValid()

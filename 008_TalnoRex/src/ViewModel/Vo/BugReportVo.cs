@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -57,7 +58,7 @@ namespace TalnoRex.ViewModel.Vo
             sb.AppendLine("Source: " + exception.Source);
             sb.AppendLine("StackTrace: " + exception.StackTrace);
             sb.AppendLine("TargetSite: " + exception.TargetSite);
-            sb.AppendLine("Data: " + exception.Data);
+            sb.AppendLine("Data: " + string.Join(", ", exception.Data.Cast<DictionaryEntry>().Select(entry => entry.Key + "=" + entry.Value)));
             sb.AppendLine("InnerException");
             sb.AppendLine(GetExceptionDetails(exception.InnerException));
             return sb.ToString();
