@@ -29,8 +29,9 @@ namespace BelnoNix.ViewModel {
             MaxProgress = Models.Sum(model => model.MaxProgress - model.MinProgress);
 
             // Handlers are attached before Activate so a child's first Fetching change is seen;
-            // each fetch attaches them again.
+            // each fetch replaces them, so a child has one.
             foreach(var model in Models) {
+                model.PropertyChanged -= OnPropertyChangedInChildModel;
                 model.PropertyChanged += OnPropertyChangedInChildModel;
                 model.Activate();
             }

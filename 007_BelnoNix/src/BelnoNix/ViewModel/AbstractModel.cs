@@ -28,6 +28,8 @@ namespace BelnoNix.ViewModel {
         /// </summary>
         private ModelState _currentModelState;
         private bool       _isActive;
+        // The last fetch or store started by Activate or Deactivate; the next one waits for it.
+        private Task       _work = Task.CompletedTask;
 
         [XmlIgnore]
         public ModelState CurrentModelState {
@@ -112,7 +114,7 @@ namespace BelnoNix.ViewModel {
             CurrentModelState = ModelState.Invalid;
             Progress          = MinProgress;
 
-            Task.Factory.StartNew(RunFetchModel);
+            _work = _work.ContinueWith(task => RunFetchModel());
         }
 
         protected void RunFetchModel() {
@@ -136,7 +138,7 @@ namespace BelnoNix.ViewModel {
             CurrentModelState = ModelState.Invalid;
             Progress          = MinProgress;
 
-            Task.Factory.StartNew(RunStoreModel);
+            _work = _work.ContinueWith(task => RunStoreModel());
         }
 
         protected void RunStoreModel() {
