@@ -162,8 +162,8 @@ namespace SyncApi.Internal
 
                 try
                 {
-                    sourceGuid = GetReplicaId(source);
-                    sinkGuid = GetReplicaId(sink);
+                    sourceGuid = Api.GetReplicaId(source);
+                    sinkGuid = Api.GetReplicaId(sink);
                 }
                 catch (Exception)
                 {
@@ -517,7 +517,7 @@ namespace SyncApi.Internal
             if (File.Exists(fileName))
             {
                 using (
-                    var stream = Stream.Synchronized(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    var stream = Stream.Synchronized(File.Open(fileName, FileMode.Open))
                     )
                 {
                     using (var sr = new StreamReader(stream))

@@ -321,6 +321,17 @@ namespace TalnoRex.ViewModel
         }
 
 
+        /// <summary>
+        /// Everything up to the first separator of the special folder's path is cut off, so the
+        /// comparison uses the same root-relative form as location.Path. Example:
+        /// "C:\Users\x\Music" becomes "Users\x\Music".
+        /// </summary>
+        internal static bool IsSpecialFolder(Environment.SpecialFolder specialFolder, LocationVo location)
+        {
+            var path = Environment.GetFolderPath(specialFolder);
+            return String.Equals(path.Substring(path.IndexOf(Path.DirectorySeparatorChar) + 1), location.Path);
+        }
+
         private List<LocationVo> GetUsedUserLocations()
         {
             //mark every location as unused until a use is found
@@ -331,11 +342,7 @@ namespace TalnoRex.ViewModel
                 //search in standard locations
                 foreach (Environment.SpecialFolder item in WindowsSpecialFolders)
                 {
-                    var path = Environment.GetFolderPath(item);
-                    // Everything up to the first separator is cut off, so the comparison uses the
-                    // same root-relative form as location.Path. Example: "C:\Users\x\Music"
-                    // becomes "Users\x\Music".
-                    if (String.Equals(path.Substring(path.IndexOf(Path.DirectorySeparatorChar) + 1), location.Path))
+                    if (IsSpecialFolder(item, location))
                     {
                         location.NotUsedAnymore = false;
                         break;

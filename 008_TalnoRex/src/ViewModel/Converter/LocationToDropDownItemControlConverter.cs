@@ -73,10 +73,7 @@ namespace TalnoRex.ViewModel.Converter
                 {
                     foreach (Environment.SpecialFolder windowsSpecialFolder in LocationModel.WindowsSpecialFolders)
                     {
-                        // location.Path is root-relative, so it is compared with the special
-                        // folder path after its first separator, as LocationModel does.
-                        var specialFolderPath = Environment.GetFolderPath(windowsSpecialFolder);
-                        if (!string.Equals(specialFolderPath.Substring(specialFolderPath.IndexOf(System.IO.Path.DirectorySeparatorChar) + 1), location.Path)) continue;
+                        if (!LocationModel.IsSpecialFolder(windowsSpecialFolder, location)) continue;
                         id = "SpecialFolder" + windowsSpecialFolder;
                         try
                         {
