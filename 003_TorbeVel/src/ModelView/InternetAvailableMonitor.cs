@@ -38,7 +38,6 @@ namespace TorbeVel.ModelView
         public InternetAvailableMonitor()
         {
             _worker = new BackgroundWorker();
-            _worker.WorkerSupportsCancellation = true;
             _worker.DoWork += WorkerOnDoWork;
             CheckIntervall = DefaultCheckIntervall;
         }
@@ -65,7 +64,6 @@ namespace TorbeVel.ModelView
             if (!_monitoring) return;
             _monitoring = false;
             NetworkChange.NetworkAvailabilityChanged -= NetworkChangeOnNetworkAvailabilityChanged;
-            _worker.CancelAsync();
         }
 
         private void NetworkChangeOnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs networkAvailabilityEventArgs)

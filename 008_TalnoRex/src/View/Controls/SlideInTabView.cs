@@ -246,24 +246,6 @@ namespace TalnoRex.View.Controls
 
         #region Utilities
 
-        private static Direction OppositeDirection(Direction direction)
-        {
-            switch (direction)
-            {
-                case Direction.Top:
-                    return Direction.Bottom;
-                case Direction.Left:
-                    return Direction.Right;
-                case Direction.Bottom:
-                    return Direction.Top;
-                case Direction.Right:
-                    return Direction.Left;
-                default:
-                    // Any value outside the enum maps to Right.
-                    return Direction.Right;
-            }
-        }
-
         protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
         {
             if (!(visualAdded is UIElement))
