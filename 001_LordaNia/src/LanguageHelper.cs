@@ -99,26 +99,26 @@ namespace LordaNia
 			if (assembly == null)
 				throw new ArgumentNullException(nameof(assembly));
 
-			var entryAssemblyName = assembly.GetName().Name;
+			var assemblyName = assembly.GetName().Name;
 
 			var dict = new ResourceDictionary();
 
-			dict.Source = new Uri("pack://application:,,,/" + entryAssemblyName +
+			dict.Source = new Uri("pack://application:,,,/" + assemblyName +
 					";component/Resources/Languages/Language.xaml");
 
 			var referencedLanguageMeta = GetLanguageMetaObjectFromLanguageResource(dict);
 			if (referencedLanguageMeta == null)
 				throw new KeyNotFoundException("LanguageMeta object not found in referenced ResourceDictionary");
 
-			var entryLanguageDictionaries = GetDefaultEntries(new List<ResourceDictionary> { dict });
-			if (entryLanguageDictionaries != null && entryLanguageDictionaries.Count > 0)
+			var assemblyDefaultEntries = GetDefaultEntries(new List<ResourceDictionary> { dict });
+			if (assemblyDefaultEntries != null && assemblyDefaultEntries.Count > 0)
 			{
 				// Only the first assembly's defaults are taken, and an assembly already known
 				// keeps its existing defaults, so adding the same assembly twice does not
 				// overwrite them.
-				if (!_defaultEntries.ContainsKey(entryLanguageDictionaries.First().Key))
+				if (!_defaultEntries.ContainsKey(assemblyDefaultEntries.First().Key))
 				{
-					_defaultEntries.Add(entryLanguageDictionaries.First().Key, entryLanguageDictionaries.First().Value);
+					_defaultEntries.Add(assemblyDefaultEntries.First().Key, assemblyDefaultEntries.First().Value);
 				}
 			}
 
@@ -153,7 +153,7 @@ namespace LordaNia
 		{
 			// An inline merged dictionary has no Source and matches neither.
 			var dictionary = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source?.ToString() == "pack://application:,,,/LordaNia;component/Resources/LocalizedInformation/LocalizedInformation.xaml");
-			var abstractDict = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source?.ToString() ==
+			var appDictionary = Application.Current.Resources.MergedDictionaries.FirstOrDefault(dic => dic.Source?.ToString() ==
 						   "pack://application:,,,/" + Assembly.GetEntryAssembly().GetName().Name + ";component/Resources/LocalizedInformation/LocalizedInformation.xaml");
 
 			if (dictionary == null)
@@ -162,15 +162,15 @@ namespace LordaNia
 
 			}
 
-			if (abstractDict == null)
+			if (appDictionary == null)
 				return dictionary;
 
 			//Merge
 			foreach (var entry in
 			  from DictionaryEntry entry in
-			(IEnumerable)abstractDict where !dictionary.Contains(entry.Key) select entry)
+			appDictionary where !dictionary.Contains(entry.Key) select entry)
 			{
-				dictionary.Add(entry.Key, abstractDict[entry.Key]);
+				dictionary.Add(entry.Key, appDictionary[entry.Key]);
 			}
 
 			return dictionary;
@@ -185,45 +185,43 @@ namespace LordaNia
 		private Dictionary<string, ResourceDictionary> GetDefaultLocalizedInformationEntries(ResourceDictionary dictionary)
 		{
 			var dict = new Dictionary<string, ResourceDictionary>();
-			var abstractorIBase = GetResourceDictionaries(new List<DictionaryEntry>(GetAppInformationDictionary("LordaNia")));
-			var subListforResourceDictionaries = GetResourceDictionaries(new List<DictionaryEntry>(GetAppInformationDictionary(Assembly.GetEntryAssembly().GetName().Name)));
+			var libraryDictionaries = GetResourceDictionaries(new List<DictionaryEntry>(GetLocalizedInformationResources("LordaNia")));
+			var appDictionaries = GetResourceDictionaries(new List<DictionaryEntry>(GetLocalizedInformationResources(Assembly.GetEntryAssembly().GetName().Name)));
 
-			if (abstractorIBase != null)
+			if (libraryDictionaries != null)
 			{
-				foreach (var t in abstractorIBase)
+				foreach (var libraryDictionary in libraryDictionaries)
 				{
-					if (t == null || t.Count <= 0) continue;
+					if (libraryDictionary == null || libraryDictionary.Count <= 0) continue;
 
-					var key = GetMetaKey(t);
+					var key = GetMetaKey(libraryDictionary);
 
 					if (string.IsNullOrWhiteSpace(key)) continue;
-					if (!(t[key] is LanguageMeta)) continue;
+					if (!(libraryDictionary[key] is LanguageMeta info)) continue;
 
-					var info = t[key] as LanguageMeta;
-
-					var origRd = GetDictionaryByLanguage(info.LanguageName, subListforResourceDictionaries);
+					var appDictionary = GetDictionaryByLanguage(info.LanguageName, appDictionaries);
 
 					//Instantiate a new one to avoid referencing the current one.
 					var rd = new ResourceDictionary();
 
 					foreach (string k in dictionary.Keys)
 					{
-						if (origRd != null)
+						if (appDictionary != null)
 						{
-							if (origRd.Contains(k))
+							if (appDictionary.Contains(k))
 							{
-								if (origRd[k] is string && !string.IsNullOrWhiteSpace((string)origRd[k]))
+								if (appDictionary[k] is string appText && !string.IsNullOrWhiteSpace(appText))
 								{
-									rd.Add(k, origRd[k]);
+									rd.Add(k, appText);
 									continue;
 								}
 							}
 						}
-						if (t.Contains(k))
+						if (libraryDictionary.Contains(k))
 						{
-							if (t[k] is string && !string.IsNullOrWhiteSpace((string)t[k]))
+							if (libraryDictionary[k] is string libraryText && !string.IsNullOrWhiteSpace(libraryText))
 							{
-								rd.Add(k, t[k]);
+								rd.Add(k, libraryText);
 								continue;
 							}
 						}
@@ -236,19 +234,17 @@ namespace LordaNia
 				}
 			}
 
-			foreach (var abstractClass in subListforResourceDictionaries)
+			foreach (var appDictionary in appDictionaries)
 			{
-				if (abstractClass == null || abstractClass.Count <= 0) continue;
+				if (appDictionary == null || appDictionary.Count <= 0) continue;
 
-				var key = GetMetaKey(abstractClass);
+				var key = GetMetaKey(appDictionary);
 				if (string.IsNullOrWhiteSpace(key)) continue;
-				if (!(abstractClass[key] is LanguageMeta)) continue;
-
-				var appInfo = abstractClass[key] as LanguageMeta;
+				if (!(appDictionary[key] is LanguageMeta appMeta)) continue;
 
 				// A language the library already supplies is skipped here, because the app texts
 				// for it were merged in the first loop.
-				if (dict.Keys.Contains(appInfo.LanguageName, StringComparer.InvariantCultureIgnoreCase))
+				if (dict.Keys.Contains(appMeta.LanguageName, StringComparer.InvariantCultureIgnoreCase))
 				{
 					continue;
 				}
@@ -259,12 +255,12 @@ namespace LordaNia
 					// dictionary's own language meta.
 					if (k.IndexOf("LanguageMeta", StringComparison.InvariantCultureIgnoreCase) > -1)
 						continue;
-					if (!abstractClass.Contains(k))
-						abstractClass.Add(k, dictionary[k]);
-					else if (string.IsNullOrWhiteSpace(abstractClass[k] as string))
-						abstractClass[k] = dictionary[k];
+					if (!appDictionary.Contains(k))
+						appDictionary.Add(k, dictionary[k]);
+					else if (string.IsNullOrWhiteSpace(appDictionary[k] as string))
+						appDictionary[k] = dictionary[k];
 				}
-				dict.Add(appInfo.LanguageName, abstractClass);
+				dict.Add(appMeta.LanguageName, appDictionary);
 			}
 
 
@@ -334,11 +330,11 @@ namespace LordaNia
 
 			if (entries.Count <= 0) return newRd;
 
-			foreach (var allResourcesPerAssembly in entries)
+			foreach (var entry in entries)
 			{
-				if (!(allResourcesPerAssembly.Value is Stream)) continue;
+				if (!(entry.Value is Stream stream)) continue;
 
-				var rd = XamlReader.Load((Stream)allResourcesPerAssembly.Value) as ResourceDictionary;
+				var rd = XamlReader.Load(stream) as ResourceDictionary;
 				if (rd != null)
 				{
 					newRd.Add(rd);
@@ -363,9 +359,9 @@ namespace LordaNia
 			{
 				var key = GetMetaKey(rd);
 				if (string.IsNullOrWhiteSpace(key)) continue;
-				if (!(rd[key] is LanguageMeta)) continue;
+				if (!(rd[key] is LanguageMeta meta)) continue;
 
-				if ((rd[key] as LanguageMeta).LanguageName.Equals(lang,
+				if (meta.LanguageName.Equals(lang,
 						StringComparison.InvariantCultureIgnoreCase))
 				{
 					return rd;
@@ -380,18 +376,18 @@ namespace LordaNia
 		/// name begins with the name plus a comma, so "LordaNia" does not match "LordaNia.Extra".
 		/// Only XAML files under Resources/LocalizedInformation are kept.
 		/// </summary>
-		private static IEnumerable<DictionaryEntry> GetAppInformationDictionary(string domain)
+		private static IEnumerable<DictionaryEntry> GetLocalizedInformationResources(string assemblyName)
 		{
-			Assembly asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.StartsWith(domain + ",",
+			Assembly asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.StartsWith(assemblyName + ",",
 				StringComparison.InvariantCultureIgnoreCase));
 
 			if (asm == null)
-				throw new ApplicationException(domain + " assembly is not referenced");
+				throw new ApplicationException(assemblyName + " assembly is not referenced");
 
-			Stream resourceStream = asm.GetManifestResourceStream(domain + ".g.resources");
+			Stream resourceStream = asm.GetManifestResourceStream(assemblyName + ".g.resources");
 
 			if (resourceStream == null)
-				throw new ApplicationException(domain + " assembly is not referenced");
+				throw new ApplicationException(assemblyName + " assembly is not referenced");
 
 			return new ResourceReader(resourceStream).Cast<DictionaryEntry>().Where(r =>
 				r.Key.ToString().StartsWith("Resources/LocalizedInformation", StringComparison.InvariantCultureIgnoreCase) &&
@@ -494,11 +490,11 @@ namespace LordaNia
 			if (dict == null) return null;
 
 			// Unlike GetMetaKey this match is case-sensitive and needs the dot before the suffix.
-			var lmEntry = dict.Keys.Cast<string>().FirstOrDefault(p => p.EndsWith(".LanguageMeta") || p.Equals("LanguageMeta"));
+			var metaKey = dict.Keys.Cast<string>().FirstOrDefault(p => p.EndsWith(".LanguageMeta") || p.Equals("LanguageMeta"));
 
-			if (string.IsNullOrEmpty(lmEntry)) return null;
+			if (string.IsNullOrEmpty(metaKey)) return null;
 
-			return dict[lmEntry] as LanguageMeta;
+			return dict[metaKey] as LanguageMeta;
 		}
 
 		public LanguageMeta SelectedLanguage
@@ -629,10 +625,9 @@ namespace LordaNia
 			// because the list slots are replaced while iterating.
 			if (_languageDictionaries.Count <= 0) return;
 
-			var dictionaries = _languageDictionaries;
-			for (int i = 0; i < dictionaries.Count; i++)
+			for (int i = 0; i < _languageDictionaries.Count; i++)
 			{
-				var dictionary = dictionaries[i];
+				var dictionary = _languageDictionaries[i];
 				var meta = GetLanguageMetaObjectFromLanguageResource(dictionary);
 
 				// is metaInfo found and are we registered for this assemblyname
@@ -819,19 +814,19 @@ namespace LordaNia
 
 		#region Get language from file
 
-		private ResourceDictionary GetSelectedDictionary(string programName, string language)
+		private ResourceDictionary GetSelectedDictionary(string assemblyName, string language)
 		{
-			if (string.IsNullOrEmpty(programName))
-				throw new ArgumentNullException(nameof(programName));
+			if (string.IsNullOrEmpty(assemblyName))
+				throw new ArgumentNullException(nameof(assemblyName));
 
 			// Throws when the assembly name has no language files; callers only reach here for
 			// assemblies present in _languages.
-			var langMeta = _languages[programName].Find(p => p.LanguageName.Equals(language, StringComparison.InvariantCultureIgnoreCase));
+			var langMeta = _languages[assemblyName].Find(p => p.LanguageName.Equals(language, StringComparison.InvariantCultureIgnoreCase));
 
 			if (langMeta == null) return null;
 
 			if (string.IsNullOrEmpty(langMeta.FilePath))
-				throw new ApplicationException("The file path is not set for language " + language + " in " + programName);
+				throw new ApplicationException("The file path is not set for language " + language + " in " + assemblyName);
 
 			if (!File.Exists(langMeta.FilePath))
 				throw new ApplicationException("Language file was removed while program is running");
