@@ -191,7 +191,7 @@ namespace AlleRen
                     td.Triggers.Add(trigger);
 
                     // win 7
-                    if (WindowsVersionHelper.Version == WindowsVersion.Win7 || ts.HighestSupportedVersion <= new Version(1, 2))
+                    if (WindowsVersionHelper.Version == WindowsVersion.Win7 || ts.HighestSupportedVersion <= TaskServiceVersion.V1_2)
                     {
                         ts.RootFolder.RegisterTaskDefinition(name, td);
                     }

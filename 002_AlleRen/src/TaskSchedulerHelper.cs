@@ -16,7 +16,7 @@ namespace AlleRen
         /// <summary>
         /// This HRESULT text marks a missing folder inside the FileNotFoundException message.
         /// </summary>
-        private const string FolderNotFoundExpcetionCode = "0x80070002";
+        private const string FolderNotFoundExceptionCode = "0x80070002";
 
         /// <summary>
         /// The is service running.
@@ -85,7 +85,7 @@ namespace AlleRen
 
                     // win 7: CreateTask registered in the root folder, and older schedulers have
                     // no folders to look up.
-                    if (WindowsVersionHelper.Version == WindowsVersion.Win7 || ts.HighestSupportedVersion <= new Version(1, 2))
+                    if (WindowsVersionHelper.Version == WindowsVersion.Win7 || ts.HighestSupportedVersion <= TaskServiceVersion.V1_2)
                     {
                         folder = ts.RootFolder;
                     }
@@ -107,11 +107,11 @@ namespace AlleRen
 
                     // delete all duplicated tasks with the prefix
 
-                    var tasks = folder.AllTasks.Where(tmp => tmp.Name.StartsWith(name));
+                    var tasks = folder.AllTasks.Where(task => task.Name.StartsWith(name));
 
-                    foreach (var t in tasks)
+                    foreach (var task in tasks)
                     {
-                        folder.DeleteTask(t.Name, false);
+                        folder.DeleteTask(task.Name, false);
                     }                                       
                 }
 
@@ -165,7 +165,7 @@ namespace AlleRen
             {
                 // folder not found then null
 
-                if (e.Message.Contains(FolderNotFoundExpcetionCode))
+                if (e.Message.Contains(FolderNotFoundExceptionCode))
                 {
                     return null;
                 }
