@@ -96,6 +96,8 @@ namespace Tests
             var wrongShape = await CheckForUpdatesAnswered("<response><updates><major available=\"maybe\"/></updates></response>");
             Assert.False(wrongShape.Model.UpdateAvailable);
             Assert.True(wrongShape.Model.CheckForUpdates());
+            // ends against the closed server before the next test points the address at its own
+            Assert.True(SpinWait.SpinUntil(() => !wrongShape.Model.IsChckingForUpdates, 10000));
         }
 
         [Fact]
