@@ -33,7 +33,7 @@ namespace Tests
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             AbApiModel.AbApiUrl = $"http://127.0.0.1:{port}/api/";
-            InternetAvailableMonitor.DefaultCheckAdress = "127.0.0.1";
+            InternetAvailableMonitor.DefaultCheckAddress = "127.0.0.1";
 
             var model = new AbApiModel
             {
@@ -43,7 +43,7 @@ namespace Tests
             var checkedForUpdates = new TaskCompletionSource();
             model.PropertyChanged += (sender, args) =>
             {
-                if (args.PropertyName == nameof(AbApiModel.IsChckingForUpdates) && !model.IsChckingForUpdates)
+                if (args.PropertyName == nameof(AbApiModel.IsCheckingForUpdates) && !model.IsCheckingForUpdates)
                     checkedForUpdates.TrySetResult();
             };
             Assert.True(SpinWait.SpinUntil(() => model.IsConnectionAvailable, 10000));
@@ -97,7 +97,7 @@ namespace Tests
             Assert.False(wrongShape.Model.UpdateAvailable);
             Assert.True(wrongShape.Model.CheckForUpdates());
             // ends against the closed server before the next test points the address at its own
-            Assert.True(SpinWait.SpinUntil(() => !wrongShape.Model.IsChckingForUpdates, 10000));
+            Assert.True(SpinWait.SpinUntil(() => !wrongShape.Model.IsCheckingForUpdates, 10000));
         }
 
         [Fact]
@@ -116,7 +116,7 @@ namespace Tests
             {
                 listener.Prefixes.Add($"http://127.0.0.1:{port}/");
                 listener.Start();
-                InternetAvailableMonitor.DefaultCheckAdress = "127.0.0.1";
+                InternetAvailableMonitor.DefaultCheckAddress = "127.0.0.1";
                 var model = new AbApiModel { AbApiId = "talnorex", UpdateParameter = new UpdateParameterVo() };
                 Assert.True(SpinWait.SpinUntil(() => model.IsConnectionAvailable, 10000));
                 model.AbApiResponseVo = new AbApiResponseVo
@@ -138,7 +138,7 @@ namespace Tests
         {
             // the monitor's worker runs as long as the process; xunit would wait for it under its context
             SynchronizationContext.SetSynchronizationContext(null);
-            InternetAvailableMonitor.DefaultCheckAdress = "127.0.0.1";
+            InternetAvailableMonitor.DefaultCheckAddress = "127.0.0.1";
             var monitor = new InternetAvailableMonitor();
             monitor.Start();
             monitor.Stop();

@@ -30,10 +30,10 @@ namespace TorbeVel.ModelView
 
         private readonly WebClient _client;
         private readonly InternetAvailableMonitor _monitor;
-        private UpdateParameterVo _settings;
+        private UpdateParameterVo _updateParameter;
         private AbApiResponseVo _abApiResponseVo;
         private double _progress;
-        private bool _isChckingForUpdates;
+        private bool _isCheckingForUpdates;
         private bool _isDownloading;
         private bool _isConnectionAvailable;
         private bool _updateAvailable;
@@ -87,7 +87,7 @@ namespace TorbeVel.ModelView
         private System.Collections.Specialized.NameValueCollection GetParameter()
         {
             var parameter = new System.Collections.Specialized.NameValueCollection();
-            foreach (var propertyInfo in typeof (UpdateParameterVo).GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(item => item).ToArray())
+            foreach (var propertyInfo in typeof (UpdateParameterVo).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (propertyInfo.PropertyType != typeof (string)) continue;
                 var value = (string) propertyInfo.GetValue(UpdateParameter, null);
@@ -100,8 +100,8 @@ namespace TorbeVel.ModelView
         public bool CheckForUpdates()
         {
             if (!_monitor.IsConnectionAvailable) return false;
-            if (IsChckingForUpdates || IsDownloading) return false;
-            IsChckingForUpdates = true;
+            if (IsCheckingForUpdates || IsDownloading) return false;
+            IsCheckingForUpdates = true;
             ThreadPool.QueueUserWorkItem(f =>
             {
                 _client.UploadValuesCompleted -= ClientOnCheckForUpdatesCompleted;
@@ -141,7 +141,7 @@ namespace TorbeVel.ModelView
             {
                 if (xDocument != null)
                 {
-                    ProccesRespone(xDocument);
+                    ProcessResponse(xDocument);
                     UpdateAvailable = AbApiResponseVo.Updates != null && (AbApiResponseVo.Updates.Major?.IsAvailable == true || AbApiResponseVo.Updates.Minor?.IsAvailable == true);
                 }
                 else
@@ -151,22 +151,22 @@ namespace TorbeVel.ModelView
             }
             catch (Exception exception)
             {
-                Log.Instance.Debug($"ProccesRespone: {exception}");
+                Log.Instance.Debug($"ProcessResponse: {exception}");
                 UpdateAvailable = false;
             }
 
-            IsChckingForUpdates = false;
+            IsCheckingForUpdates = false;
         }
 
-        private void ProccesRespone(XDocument response)
+        private void ProcessResponse(XDocument response)
         {
             if (response.Root == null) throw new ArgumentException();
             var serializer = new XmlSerializer(typeof (AbApiResponseVo), new XmlRootAttribute("response"));
             using (var xmlReader = response.Root.CreateReader())
             {
-                var intResult = (AbApiResponseVo) serializer.Deserialize(xmlReader);
-                intResult.TimeStamp = DateTimeOffset.Now;
-                AbApiResponseVo = intResult;
+                var result = (AbApiResponseVo) serializer.Deserialize(xmlReader);
+                result.TimeStamp = DateTimeOffset.Now;
+                AbApiResponseVo = result;
             }
         }
 
@@ -201,7 +201,7 @@ namespace TorbeVel.ModelView
             return false;
         }
 
-        private bool DownloadUpdate(Uri adress, string name)
+        private bool DownloadUpdate(Uri address, string name)
         {
             if (_client.IsBusy) return false;
             IsDownloading = true;
@@ -210,7 +210,7 @@ namespace TorbeVel.ModelView
             _client.DownloadFileCompleted += OnDownloadUpdateFileCompleted;
             _client.DownloadProgressChanged -= ClientOnProgressChanged;
             _client.DownloadProgressChanged += ClientOnProgressChanged;
-            _client.DownloadFileAsync(adress, tempPath, tempPath);
+            _client.DownloadFileAsync(address, tempPath, tempPath);
             return true;
         }
 
@@ -240,11 +240,11 @@ namespace TorbeVel.ModelView
 
         public UpdateParameterVo UpdateParameter
         {
-            get { return _settings; }
+            get { return _updateParameter; }
             set
             {
-                if (Equals(value, _settings)) return;
-                _settings = value;
+                if (Equals(value, _updateParameter)) return;
+                _updateParameter = value;
                 OnPropertyChanged();
             }
         }
@@ -293,13 +293,13 @@ namespace TorbeVel.ModelView
             }
         }
 
-        public bool IsChckingForUpdates
+        public bool IsCheckingForUpdates
         {
-            get { return _isChckingForUpdates; }
+            get { return _isCheckingForUpdates; }
             set
             {
-                if (value.Equals(_isChckingForUpdates)) return;
-                _isChckingForUpdates = value;
+                if (value.Equals(_isCheckingForUpdates)) return;
+                _isCheckingForUpdates = value;
                 OnPropertyChanged();
             }
         }

@@ -11,12 +11,12 @@ namespace TorbeVel.ModelView
 
     public class InternetAvailableMonitor : INotifyPropertyChanged
     {
-        public static readonly int DefaultCheckIntervall = 15;
+        public static readonly int DefaultCheckInterval = 15;
         /// <summary>
         /// The host whose name must resolve for the connection to count, a setting so that it can
         /// point elsewhere.
         /// </summary>
-        public static string DefaultCheckAdress { get; set; } = "www.vendor.example";
+        public static string DefaultCheckAddress { get; set; } = "www.vendor.example";
 
         private readonly BackgroundWorker _worker;
         private bool _monitoring;
@@ -33,13 +33,13 @@ namespace TorbeVel.ModelView
             }
         }
 
-        public int CheckIntervall { get; set; }
+        public int CheckInterval { get; set; }
 
         public InternetAvailableMonitor()
         {
             _worker = new BackgroundWorker();
             _worker.DoWork += WorkerOnDoWork;
-            CheckIntervall = DefaultCheckIntervall;
+            CheckInterval = DefaultCheckInterval;
         }
 
         private void WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
@@ -47,7 +47,7 @@ namespace TorbeVel.ModelView
             while (_monitoring)
             {
                 lock (_worker) IsConnectionAvailable = Check();
-                Thread.Sleep(CheckIntervall*1000);
+                Thread.Sleep(CheckInterval*1000);
             }
         }
 
@@ -77,7 +77,7 @@ namespace TorbeVel.ModelView
 
             try
             {
-                var hostAddresses = Dns.GetHostAddresses(DefaultCheckAdress);
+                var hostAddresses = Dns.GetHostAddresses(DefaultCheckAddress);
                 return hostAddresses != null && hostAddresses[0].ToString().Length > 6;
             }
             catch (Exception)

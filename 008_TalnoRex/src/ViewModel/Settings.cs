@@ -177,9 +177,9 @@ namespace TalnoRex.ViewModel
                 AbApiModel.CheckForUpdates();
                 return;
             }
-            if (propertyChangedEventArgs.PropertyName != "IsChckingForUpdates")
+            if (propertyChangedEventArgs.PropertyName != "IsCheckingForUpdates")
                 return;
-            if (AbApiModel.IsChckingForUpdates)
+            if (AbApiModel.IsCheckingForUpdates)
                 return;
             // Detached once a check finishes, whatever its outcome, so only one result is acted
             // on.
