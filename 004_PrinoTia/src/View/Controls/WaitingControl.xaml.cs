@@ -33,9 +33,9 @@ namespace PrinoTia.View.Controls
             }
         }
 
-        private static double LinearEase(double ellapsedTime)
+        private static double LinearEase(double elapsedTime)
         {
-          return ellapsedTime;
+          return elapsedTime;
         }
 
         private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
