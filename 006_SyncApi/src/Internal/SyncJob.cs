@@ -30,7 +30,7 @@ namespace SyncApi.Internal
         /// <summary>
         /// Delay in milliseconds between retries while replica metadata is in use elsewhere.
         /// </summary>
-        private const int TimeOut = 2500;
+        private const int RetryDelay = 2500;
         private CancellationTokenSource _token;
         private const string ErrorCodeDiskSpace = "ErrorCodeDiskSpace";
         /// <summary>
@@ -76,10 +76,10 @@ namespace SyncApi.Internal
                         _progress = 0;
                         _progressSyncs++;
                         // Leaving here skips Finished. On cancellation, the worker queued by
-                        // Cancel calls it instead, once Canceld has signalled it.
+                        // Cancel calls it instead, once Canceled has signalled it.
                         if (((CancellationTokenSource) token).IsCancellationRequested)
                         {
-                            Canceld();
+                            Canceled();
                             return;
                         }
                         Sync(syncEntry.GetSource(), syncEntry.GetSink());
@@ -110,7 +110,7 @@ namespace SyncApi.Internal
                 {
                     Job.StatusMessage = SyncApi.StatusCanceling;
                     _token.Cancel();
-                    // Polls every 250 ms until Canceld signals the waiting token after teardown,
+                    // Polls every 250 ms until Canceled signals the waiting token after teardown,
                     // so the job is removed only once the handlers are unhooked, or until the run
                     // has ended without seeing the cancellation.
                     var waitingTask = new System.Threading.Tasks.Task(() =>
@@ -156,7 +156,7 @@ namespace SyncApi.Internal
             {
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return;
                 }
 
@@ -188,11 +188,11 @@ namespace SyncApi.Internal
             {
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return;
                 }
 
-                Thread.Sleep(TimeOut);
+                Thread.Sleep(RetryDelay);
             }
         }
 
@@ -208,7 +208,7 @@ namespace SyncApi.Internal
             {
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return false;
                 }
                 var sourceMetaDataPath = GetMetadataDirectoryPath(sourceGuid);
@@ -217,26 +217,26 @@ namespace SyncApi.Internal
 
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return false;
                 }
                 var sinkMetaDataPath = GetMetadataDirectoryPath(sinkGuid);
                 this._sinkProvider = new FileSyncProvider(sinkGuid, sink, _filter, Options, sinkMetaDataPath, "filesync.metadata",
                  sinkMetaDataPath, sinkMetaDataPath);
 
-                _sourceProvider.ApplyingChange += this.ProviderOnAppliedChange;
+                _sourceProvider.ApplyingChange += this.ProviderOnApplyingChange;
                 _sourceProvider.SkippedChange += this.OnSkippedChange;
                 _sourceProvider.DetectedChanges += this.OnDetectedChanges;
                 _sourceProvider.DetectingChanges += this.OnDetectingChanges;
 
-                this._sinkProvider.ApplyingChange += this.ProviderOnAppliedChange;
+                this._sinkProvider.ApplyingChange += this.ProviderOnApplyingChange;
                 this._sinkProvider.SkippedChange += this.OnSkippedChange;
                 this._sinkProvider.DetectedChanges += this.OnDetectedChanges;
                 this._sinkProvider.DetectingChanges += this.OnDetectingChanges;
 
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return false;
                 }
                 this._sourceProvider.DetectChanges();
@@ -244,7 +244,7 @@ namespace SyncApi.Internal
 
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return false;
                 }
                 this._sinkProvider.DetectChanges();
@@ -252,10 +252,10 @@ namespace SyncApi.Internal
 
                 if (_token.IsCancellationRequested)
                 {
-                    Canceld();
+                    Canceled();
                     return false;
                 }
-                // The preview pass runs with PreviewMode on, so ProviderOnAppliedChange counts
+                // The preview pass runs with PreviewMode on, so ProviderOnApplyingChange counts
                 // changes into _total and nothing is written. Without ShowProgress, _total stays 0
                 // and so does progress.
                 if (Job.ShowProgress)
@@ -274,7 +274,7 @@ namespace SyncApi.Internal
 
                     if (_token.IsCancellationRequested)
                     {
-                        Canceld();
+                        Canceled();
                         return false;
                     }
                 }
@@ -307,7 +307,7 @@ namespace SyncApi.Internal
             }
             finally
             {
-                Canceld();
+                Canceled();
             }
             return wait;
         }
@@ -318,20 +318,20 @@ namespace SyncApi.Internal
         /// </summary>
         private static string GetMetadataDirectoryPath(Guid guid)
         {
-            var drectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            var directoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "Obrotia", "SyncApi", guid.ToString());
-            if (!Directory.Exists(drectoryPath))
+            if (!Directory.Exists(directoryPath))
             {
-                Directory.CreateDirectory(drectoryPath);
+                Directory.CreateDirectory(directoryPath);
             }
-            return drectoryPath;
+            return directoryPath;
         }
 
         private void OnDetectingChanges(object sender, DetectingChangesEventArgs detectingChangesEventArgs)
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
             }
         }
 
@@ -339,7 +339,7 @@ namespace SyncApi.Internal
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
             }
         }
 
@@ -348,7 +348,7 @@ namespace SyncApi.Internal
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
             }
         }
 
@@ -357,7 +357,7 @@ namespace SyncApi.Internal
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
             }
         }
 
@@ -366,7 +366,7 @@ namespace SyncApi.Internal
         /// Once a pending cancel has been signalled, further calls do nothing until Cancel's worker
         /// clears the token.
         /// </summary>
-        private void Canceld()
+        private void Canceled()
         {
             if (_cancelWaitingToken != null && _cancelWaitingToken.IsCancellationRequested)
             {
@@ -388,7 +388,7 @@ namespace SyncApi.Internal
             }
             if (this._sourceProvider != null)
             {
-                this._sourceProvider.ApplyingChange -= this.ProviderOnAppliedChange;
+                this._sourceProvider.ApplyingChange -= this.ProviderOnApplyingChange;
                 this._sourceProvider.SkippedChange -= this.OnSkippedChange;
                 this._sourceProvider.DetectedChanges -= this.OnDetectedChanges;
                 this._sourceProvider.DetectingChanges -= this.OnDetectingChanges;
@@ -397,7 +397,7 @@ namespace SyncApi.Internal
             }
             if (this._sinkProvider != null)
             {
-                this._sinkProvider.ApplyingChange -= this.ProviderOnAppliedChange;
+                this._sinkProvider.ApplyingChange -= this.ProviderOnApplyingChange;
                 this._sinkProvider.SkippedChange -= this.OnSkippedChange;
                 this._sinkProvider.DetectedChanges -= this.OnDetectedChanges;
                 this._sinkProvider.DetectingChanges -= this.OnDetectingChanges;
@@ -416,7 +416,7 @@ namespace SyncApi.Internal
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
             }
             // Any earlier entry for the path is removed first, so the map keeps at most the latest
             // disk-space failure per file. Other exceptions leave no entry.
@@ -439,11 +439,11 @@ namespace SyncApi.Internal
 
         }
 
-        private void ProviderOnAppliedChange(object sender, ApplyingChangeEventArgs e)
+        private void ProviderOnApplyingChange(object sender, ApplyingChangeEventArgs e)
         {
             if (_token.IsCancellationRequested)
             {
-                Canceld();
+                Canceled();
                 
             }
             // During the preview pass, each change only increments _total.
@@ -462,7 +462,7 @@ namespace SyncApi.Internal
             // Example: with _total 50, the tenth change gives 20%. As the second of 4 pairs
             // (25 to 50%), Job.Progress becomes 30.
             var syncPercentage = (Math.Min(100, (100 / (double)_total) * ++_progress));
-            var currentSyncPart = 1d / (double)_totalSyncs;
+            var currentSyncPart = 1d / _totalSyncs;
             Job.Progress = Math.Min(100, (100d * (_progressSyncs - 1) + syncPercentage) * currentSyncPart);
             
         }
