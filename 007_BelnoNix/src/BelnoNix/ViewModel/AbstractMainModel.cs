@@ -12,7 +12,7 @@ namespace BelnoNix.ViewModel {
     /// theirs rather than stored.
     /// </summary>
     public class AbstractMainModel : AbstractModel {
-        private bool _tmpIsInValid;
+        private bool _isDeactivating;
 
         protected readonly List<AbstractModel> Models;
 
@@ -54,7 +54,7 @@ namespace BelnoNix.ViewModel {
             // not all Valid counts as Invalid. With no children All is true, so the result is
             // Valid.
             get {
-                if(_tmpIsInValid) {
+                if(_isDeactivating) {
                     return ModelState.Invalid;
                 }
 
@@ -89,7 +89,7 @@ namespace BelnoNix.ViewModel {
             IsActive     = false;
             // Reports Invalid while the children are being deactivated, until StoreModel clears
             // the flag.
-            _tmpIsInValid = true;
+            _isDeactivating = true;
 
             // Runs synchronously here, unlike the base Deactivate, which starts it on a task.
             RunStoreModel();
@@ -100,7 +100,7 @@ namespace BelnoNix.ViewModel {
                 model.Deactivate();
             }
 
-            _tmpIsInValid = false;
+            _isDeactivating = false;
 
             return true;
         }

@@ -1,7 +1,6 @@
 namespace BelnoNix.Views.Controls {
     using System.Windows;
     using System.Windows.Controls;
-    using AbCommons.Helper;
     using LordaNia;
     using LordaNia.Model;
     using LordaNia.ViewModels;
@@ -30,8 +29,6 @@ namespace BelnoNix.Views.Controls {
             LanguageViewModel = new LanguageViewModel();
             LanguageViewModel.Listen();
             InitializeComponent();
-            // The result of this call is discarded; it is kept only for its call.
-            DebugHelper.IsDesignTime();
         }
     }
 }
