@@ -32,7 +32,7 @@ namespace TalnoRex
         /// <summary>
         /// Parameter for uninstall
         /// </summary>
-        public static readonly string UnininstallParameter = "-uninstall";
+        public static readonly string UninstallParameter = "-uninstall";
 
         /// <summary>
         /// The splash screen
@@ -99,7 +99,7 @@ namespace TalnoRex
 
             // Only an exact match counts; the comparison is case-sensitive, so "-Uninstall" is
             // ignored.
-            Uninstall = Environment.GetCommandLineArgs().Any(arg => arg == UnininstallParameter);
+            Uninstall = Environment.GetCommandLineArgs().Any(arg => arg == UninstallParameter);
 
             if(Uninstall)
             {
@@ -234,7 +234,7 @@ namespace TalnoRex
         #region Events handling
 
         /// <summary>
-        /// Handles all unregcognized dispatcher exceptions
+        /// Handles all unrecognized dispatcher exceptions
         /// </summary>
         private static void DispatcherOnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs dispatcherUnhandledExceptionEventArgs)
         {
@@ -242,7 +242,7 @@ namespace TalnoRex
         }
 
         /// <summary>
-        /// Handles all unregcognized exceptions
+        /// Handles all unrecognized exceptions
         /// </summary>
         private static void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs unhandledExceptionEventArgs)
         {
@@ -257,7 +257,7 @@ namespace TalnoRex
         }
 
         /// <summary>
-        /// Handles all unregcognized exceptions
+        /// Handles all unrecognized exceptions
         /// </summary>
         private static void HandleOnUnhandledException(Exception exception)
         {

@@ -71,12 +71,11 @@ namespace TalnoRex.Util
         /// </summary>
         private static void ElementOnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            if (!(sender is FrameworkElement))
+            if (!(sender is FrameworkElement element))
             {
                 return;
             }
 
-            var element = sender as FrameworkElement;
             var model = GetModel(element);
 
             if(element.Visibility == Visibility.Visible)

@@ -202,15 +202,15 @@ namespace TalnoRex.ViewModel
 
         //Creates a new LocationVo from given distinct basis, resulting folderId will be searched in existing locations first - returns unsaved location which should be moved into UserLocations
         //Will return same with additional informations if folderId allready exists
-        public static LocationVo CreateNewLocation(LocationVo basis, bool aboart = false)
+        public static LocationVo CreateNewLocation(LocationVo basis, bool abort = false)
         {
 
             // A missing basis or path gets exactly one more attempt after half a second. The
-            // second call passes aboart: true, so the recursion stops there and returns null if
+            // second call passes abort: true, so the recursion stops there and returns null if
             // the path is still missing.
             if (basis == null || basis.Path == null)
             {
-                if (aboart)
+                if (abort)
                 {
                     return null;
                 }
@@ -218,7 +218,7 @@ namespace TalnoRex.ViewModel
                 //maybe process has not finished -> wait
                 Thread.Sleep(500);
 
-                return CreateNewLocation(basis, aboart: true);
+                return CreateNewLocation(basis, abort: true);
             }
 
             // The replica id is the identity of a location. Paths and drive letters can change
@@ -232,9 +232,9 @@ namespace TalnoRex.ViewModel
             }
 
             //search for FolderId in UserLocations
-            foreach (var tmp in MainModel.Instance.LocationModel.UserLocations.Where(tmp => tmp.FolderId == guid.ToString()))
+            foreach (var userLocation in MainModel.Instance.LocationModel.UserLocations.Where(userLocation => userLocation.FolderId == guid.ToString()))
             {
-                return tmp;
+                return userLocation;
             }
             
             //insert new at UserLocations
@@ -294,13 +294,13 @@ namespace TalnoRex.ViewModel
                 // found there is compared with FolderId. This way the folder is found again even
                 // after it moves to another drive letter.
                 foreach (var device in (from device in MainModel.Instance.DeviceModel.AllDevices
-                                        select new { device, tmp = Path.GetFullPath(device.RootPath + Path.DirectorySeparatorChar.ToString(CultureInfo.InvariantCulture) + location.Path) }//set test path
+                                        select new { device, path = Path.GetFullPath(device.RootPath + Path.DirectorySeparatorChar.ToString(CultureInfo.InvariantCulture) + location.Path) }//set test path
                                             into folder
-                                            select new { folder = folder, guid = SyncApi.SyncApi.GetReplicaId(folder.tmp) } //get each replica guid
-                                            into resF
-                                            where resF.guid != Guid.Empty
-                                            where resF.guid.ToString() == location.FolderId //compare
-                                            select resF.folder).Select(resF => resF.device)) //select device from tuple
+                                            select new { folder, guid = SyncApi.SyncApi.GetReplicaId(folder.path) } //get each replica guid
+                                            into match
+                                            where match.guid != Guid.Empty
+                                            where match.guid.ToString() == location.FolderId //compare
+                                            select match.folder).Select(folder => folder.device)) //select device from tuple
                 {
                     location.DeviceVo = device;
                     return;
@@ -310,7 +310,7 @@ namespace TalnoRex.ViewModel
             {
                 // Any failure, such as a malformed combined path or a replica lookup error, is
                 // only logged. The location then ends up with no device.
-                Log.Instance.Debug("TransitionOnComplete: " + e);
+                Log.Instance.Debug("ConnectLocationToDeviceSynchron: " + e);
             }
             //fallback
             location.DeviceVo = null;
@@ -386,8 +386,8 @@ namespace TalnoRex.ViewModel
                 // list.
                 storeWriter = new StreamWriter(Path.Combine(FilePath, XmlFileName), false);
 
-                var x = new XmlSerializer(typeof(List<LocationVo>));
-                x.Serialize(storeWriter, UserLocations);
+                var serializer = new XmlSerializer(typeof(List<LocationVo>));
+                serializer.Serialize(storeWriter, UserLocations);
             }
             catch (Exception e)
             {
@@ -423,14 +423,14 @@ namespace TalnoRex.ViewModel
 
                 loadReader = new StreamReader(Path.Combine(FilePath, XmlFileName));
 
-                var x = new XmlSerializer(typeof(List<LocationVo>));
-                var storedLocations = x.Deserialize(loadReader) as List<LocationVo>;
+                var serializer = new XmlSerializer(typeof(List<LocationVo>));
+                var storedLocations = serializer.Deserialize(loadReader) as List<LocationVo>;
 
                 // A file that is empty or contains no locations is handled the same way as a file
                 // that fails to read.
                 if (storedLocations == null || storedLocations.Count == 0)
                 {
-                    InitilaizeWithNoStoredLocations();
+                    InitializeWithNoStoredLocations();
                     return true;
                 }
 
@@ -440,7 +440,7 @@ namespace TalnoRex.ViewModel
             }
             catch (Exception)
             {
-                InitilaizeWithNoStoredLocations();
+                InitializeWithNoStoredLocations();
             }
             finally
             {
@@ -537,7 +537,7 @@ namespace TalnoRex.ViewModel
             return defaultWindowsLocations;
         }
 
-        private void InitilaizeWithNoStoredLocations()
+        private void InitializeWithNoStoredLocations()
         {
         }
 

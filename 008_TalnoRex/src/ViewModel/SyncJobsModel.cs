@@ -376,22 +376,22 @@ namespace TalnoRex.ViewModel
 
 					// Construct an instance of the XmlSerializer with the type
 					// of object that is being deserialized.
-					var fs = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
+					var serializer = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
 
 
 					// Call the Deserialize method to restore the object's state.)
-					var newJobs = fs.Deserialize(fileStreamReader) as ThreadSafeObservableCollection<SyncJobVo>;
+					var newJobs = serializer.Deserialize(fileStreamReader) as ThreadSafeObservableCollection<SyncJobVo>;
 
 					if (newJobs == null || newJobs.Count == 0)
 					{
-						InitilaizeWithNoStoredJobs();
+						InitializeWithNoStoredJobs();
 					}
 					else
 					{
 						SyncJobs.Clear();
-						foreach (SyncJobVo jobs in newJobs)
+						foreach (SyncJobVo job in newJobs)
 						{
-							SyncJobs.Add(jobs);
+							SyncJobs.Add(job);
 						}
 					}
 				}
@@ -399,7 +399,7 @@ namespace TalnoRex.ViewModel
 			}
 			catch (Exception)
 			{
-				InitilaizeWithNoStoredJobs();
+				InitializeWithNoStoredJobs();
 			}
 			finally
 			{
@@ -499,10 +499,10 @@ namespace TalnoRex.ViewModel
 
 				// Construct an instance of the XmlSerializer with the type
 				// of object that is being serialized.
-				var fs = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
+				var serializer = new XmlSerializer(typeof(ThreadSafeObservableCollection<SyncJobVo>));
 
 				// Call the Serialize method to store the object's state.
-				fs.Serialize(fileStreamWriter, SyncJobs);
+				serializer.Serialize(fileStreamWriter, SyncJobs);
 			}
 			catch (Exception)
 			{
@@ -518,7 +518,7 @@ namespace TalnoRex.ViewModel
 			return true;
 		}
 
-		private void InitilaizeWithNoStoredJobs()
+		private void InitializeWithNoStoredJobs()
 		{
 		}
 

@@ -71,13 +71,13 @@ namespace TalnoRex.Util.Gui
         /// </summary>
         private static object BrowseForFolder(string title, string rootFolder, bool newFolderButton)
         {
-            const int ididealflags = 0;
-            const int badFlags = 512;
+            const int newFolderButtonFlags = 0;
+            const int noNewFolderButtonFlags = 512;
 
             var type = Type.GetTypeFromProgID("Shell.Application");
             var shell = Activator.CreateInstance(type);
 
-            return type.InvokeMember("BrowseForFolder", BindingFlags.InvokeMethod, null, shell, new object[] { 0, title, newFolderButton ? ididealflags : badFlags, rootFolder });
+            return type.InvokeMember("BrowseForFolder", BindingFlags.InvokeMethod, null, shell, new object[] { 0, title, newFolderButton ? newFolderButtonFlags : noNewFolderButtonFlags, rootFolder });
         }
 
         /// <summary>

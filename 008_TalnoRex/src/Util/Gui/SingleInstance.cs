@@ -13,13 +13,12 @@ namespace TalnoRex.Util.Gui
         public static bool Register(string name, ICommand command)
         {
             EventWaitHandle eventWaitHandle = null;
-            var eventWaitHandleName = name;
 
             var createdNew = false;
 
             try
             {
-                eventWaitHandle = EventWaitHandle.OpenExisting(eventWaitHandleName);
+                eventWaitHandle = EventWaitHandle.OpenExisting(name);
             }
             catch
             {
@@ -28,7 +27,7 @@ namespace TalnoRex.Util.Gui
 
             if (createdNew)
             {
-                eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventWaitHandleName);
+                eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, name);
                 // A timeout of -1 waits forever. Passing false keeps the wait registered, so each
                 // later Set runs the command again. AutoReset means one run per Set.
                 ThreadPool.RegisterWaitForSingleObject(eventWaitHandle, WaitOrTimerCallback, command, -1, false);

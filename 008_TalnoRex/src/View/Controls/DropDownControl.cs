@@ -321,7 +321,7 @@ namespace TalnoRex.View.Controls
         /// </summary>
         private event PropertyChangedEventHandler SelectionsChanged;
 
-        protected virtual void OnSelectionsChangedChanged([CallerMemberName] string propertyName = null)
+        protected virtual void OnSelectionsChanged([CallerMemberName] string propertyName = null)
         {
             var handler = SelectionsChanged;
             if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
@@ -574,7 +574,7 @@ namespace TalnoRex.View.Controls
             // Announces Selected for INotifyPropertyChanged listeners and, through
             // SelectionsChanged, to the other group members so they rehide taken items.
             OnPropertyChanged("Selected");
-            OnSelectionsChangedChanged("Selected");
+            OnSelectionsChanged("Selected");
             Highlight(false);
             Close();
         }

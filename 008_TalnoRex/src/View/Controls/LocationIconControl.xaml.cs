@@ -228,20 +228,20 @@ namespace TalnoRex.View.Controls
 
       // Small icons are tinted by connection state. Large icons always use the accent colour. For
       // example, small and disconnected gives "SolidNormalwarningColor".
-      var color = _small
+      var colorKey = _small
         ? _dataContext.IsConnected ? "SolidDarkShadeColor" : "SolidNormalwarningColor"
         : "SolidDarkAccentColor";
 
-      var color1 = TryFindResource(color) as SolidColorBrush;
+      var brush = TryFindResource(colorKey) as SolidColorBrush;
 
-      if (color1 == null)
+      if (brush == null)
       {
         throw new Exception("could not found resource");
       }
 
       // The BackgroundColor brush is animated in place, so it must be non-null before a data
       // context arrives. It is set when BackgroundColorNormal is assigned.
-      ArtefactAnimator.AddEase(BackgroundColor, SolidColorBrush.ColorProperty, color1.Color, 0.3, GetTransitionType());
+      ArtefactAnimator.AddEase(BackgroundColor, SolidColorBrush.ColorProperty, brush.Color, 0.3, GetTransitionType());
     }
 
     private void UpdateImage()

@@ -127,7 +127,7 @@ namespace TalnoRex.View.Controls
         {
             // The outgoing view drops to z-index 2, below Foreground (4) and Mask (3) but above
             // Inactive (1).
-            SetZIndex(element, GetPostion(Position.Background));
+            SetZIndex(element, GetPosition(Position.Background));
 
             EaseObject slide;
             switch (direction)
@@ -172,7 +172,7 @@ namespace TalnoRex.View.Controls
             // in a new transform, so an earlier slide on this element keeps no hold on it.
             ArtefactAnimator.StopEase(element.RenderTransform);
             Show(element);
-            SetZIndex(element, GetPostion(Position.Foreground));
+            SetZIndex(element, GetPosition(Position.Foreground));
             switch (direction)
             {
                 case Direction.Top:
@@ -198,7 +198,7 @@ namespace TalnoRex.View.Controls
             }
         }
 
-        private static int GetPostion(Position position)
+        private static int GetPosition(Position position)
         {
             switch (position)
             {

@@ -246,7 +246,7 @@ namespace TalnoRex.View.Controls {
         /// The recursive call passes no neighbours, so the focus jump happens only once. The
         /// settings are not updated here but by the key handlers.
         /// </summary>
-        private bool HandleDeletion([NotNull] TextBox textBox, Key key, TextBox leftNeighbourBox = null, TextBox rightNeighbourbox = null) {
+        private bool HandleDeletion([NotNull] TextBox textBox, Key key, TextBox leftNeighbourBox = null, TextBox rightNeighbourBox = null) {
             if( key == Key.Back ) { // Backspace
                 if( textBox.CaretIndex == 0 && leftNeighbourBox != null ) {
                     Keyboard.Focus(leftNeighbourBox);
@@ -264,10 +264,10 @@ namespace TalnoRex.View.Controls {
                 return true;
             }
             if( key == Key.Delete ) {
-                if( textBox.CaretIndex == 2 && rightNeighbourbox != null ) {
-                    Keyboard.Focus(rightNeighbourbox);
-                    rightNeighbourbox.CaretIndex = 0;
-                    return HandleDeletion(rightNeighbourbox, key);
+                if( textBox.CaretIndex == 2 && rightNeighbourBox != null ) {
+                    Keyboard.Focus(rightNeighbourBox);
+                    rightNeighbourBox.CaretIndex = 0;
+                    return HandleDeletion(rightNeighbourBox, key);
                 }
                 if( textBox.CaretIndex == 0 ) {
                     textBox.Text = "0" + textBox.Text[1];
@@ -287,7 +287,7 @@ namespace TalnoRex.View.Controls {
         /// The arrow keys move the caret one position within 0..2 and cross into the neighbouring
         /// box at either edge. The key is always consumed.
         /// </summary>
-        private bool HandleNavigation(TextBox textBox, Key key, TextBox leftNeighbourBox = null, TextBox rightNeighbourbox = null) {
+        private bool HandleNavigation(TextBox textBox, Key key, TextBox leftNeighbourBox = null, TextBox rightNeighbourBox = null) {
             if( key == Key.Left ) {
                 if( textBox.CaretIndex == 0 && leftNeighbourBox != null ) {
                     Keyboard.Focus(leftNeighbourBox);
@@ -299,9 +299,9 @@ namespace TalnoRex.View.Controls {
                 return true;
             }
             if( key == Key.Right ) {
-                if( textBox.CaretIndex == 2 && rightNeighbourbox != null ) {
-                    Keyboard.Focus(rightNeighbourbox);
-                    rightNeighbourbox.CaretIndex = 0;
+                if( textBox.CaretIndex == 2 && rightNeighbourBox != null ) {
+                    Keyboard.Focus(rightNeighbourBox);
+                    rightNeighbourBox.CaretIndex = 0;
                 }
                 if( textBox.CaretIndex == 0 || textBox.CaretIndex == 1 )
                     textBox.CaretIndex++;

@@ -117,8 +117,8 @@ namespace TalnoRex.View.Controls {
             _easeObject.Complete += EaseObjectOnComplete;
         }
 
-        private static double LinearEase(double ellapsedTime) {
-            return ellapsedTime;
+        private static double LinearEase(double elapsedTime) {
+            return elapsedTime;
         }
 
         /// <summary>

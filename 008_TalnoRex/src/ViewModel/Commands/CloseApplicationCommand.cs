@@ -13,7 +13,7 @@ namespace TalnoRex.ViewModel.Commands
    /// </summary>
    public class CloseApplicationCommand : ICommand
    {
-      private bool _isShutingDown;
+      private bool _isShuttingDown;
 
       public event EventHandler CanExecuteChanged;
 
@@ -48,7 +48,7 @@ namespace TalnoRex.ViewModel.Commands
             }
          }
          // Set before deactivation so the command turns disabled and a second close is refused.
-         IsShutingDown = true;
+         IsShuttingDown = true;
          if (mainModel != null)
          {
             // Shutdown waits for the model to report Valid, which the handler below detects.
@@ -115,16 +115,16 @@ namespace TalnoRex.ViewModel.Commands
 
       public bool CanExecute(object parameter)
       {
-         return !IsShutingDown;
+         return !IsShuttingDown;
       }
 
-      private bool IsShutingDown
+      private bool IsShuttingDown
       {
-         get { return _isShutingDown; }
+         get { return _isShuttingDown; }
          set
          {
-            if (value.Equals(_isShutingDown)) return;
-            _isShutingDown = value;
+            if (value.Equals(_isShuttingDown)) return;
+            _isShuttingDown = value;
             if (CanExecuteChanged != null)
             {
                CanExecuteChanged(this, EventArgs.Empty);

@@ -25,16 +25,16 @@ namespace TalnoRex.ViewModel.Commands
 
                 // The replica id of a folder is deleted only when no remaining job uses it on
                 // either side.
-                if (MainModel.Instance.SyncJobsModel.SyncJobs.All(tmp => !string.Equals(job.LeftLocation.FolderId, tmp.LeftLocation.FolderId)
-                                                                         && !string.Equals(job.LeftLocation.FolderId, tmp.RightLocation.FolderId)
+                if (MainModel.Instance.SyncJobsModel.SyncJobs.All(remaining => !string.Equals(job.LeftLocation.FolderId, remaining.LeftLocation.FolderId)
+                                                                         && !string.Equals(job.LeftLocation.FolderId, remaining.RightLocation.FolderId)
                     ))
                 {
                     // Assumes every remaining job has both locations set.
                     SyncApi.SyncApi.DeleteReplicaId(job.LeftLocation.FolderId, job.LeftLocation.GetCompletePath());
                 }
 
-                if (MainModel.Instance.SyncJobsModel.SyncJobs.All(tmp => !string.Equals(job.RightLocation.FolderId, tmp.RightLocation.FolderId)
-                                                                         && !string.Equals(job.RightLocation.FolderId, tmp.LeftLocation.FolderId)
+                if (MainModel.Instance.SyncJobsModel.SyncJobs.All(remaining => !string.Equals(job.RightLocation.FolderId, remaining.RightLocation.FolderId)
+                                                                         && !string.Equals(job.RightLocation.FolderId, remaining.LeftLocation.FolderId)
                     ))
                 {
                     SyncApi.SyncApi.DeleteReplicaId(job.RightLocation.FolderId, job.RightLocation.GetCompletePath());

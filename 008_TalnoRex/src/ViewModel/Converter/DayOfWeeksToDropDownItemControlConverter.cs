@@ -23,7 +23,7 @@ namespace TalnoRex.ViewModel.Converter
             // A null binding value yields null rather than an error.
             if (value == null) return null;
             if (value.GetType() == typeof (DayOfWeek))
-                return ConvertLocationVoToKeyValue((DayOfWeek) value);
+                return ConvertDayOfWeekToKeyValue((DayOfWeek) value);
             // An array of DayOfWeek becomes a list of dropdown entries, one per day, in array
             // order.
             if (value is Array)
@@ -32,7 +32,7 @@ namespace TalnoRex.ViewModel.Converter
                 var values = new ThreadSafeObservableCollection<KeyValue>();
                 foreach (DayOfWeek day in days)
                 {
-                    values.Add(ConvertLocationVoToKeyValue(day));
+                    values.Add(ConvertDayOfWeekToKeyValue(day));
                 }
                 return values;
             }
@@ -43,7 +43,7 @@ namespace TalnoRex.ViewModel.Converter
         {
             if (value == null) return null;
             if (value.GetType() == typeof(KeyValue))
-                return ConvertKeyValueToLocationVo(value as KeyValue);
+                return ConvertKeyValueToDayOfWeek(value as KeyValue);
             throw new ArgumentException("DayOfWeeksToDropDownItemControlConverter convertBack - wrong argument: " + value);
         }
 
@@ -53,33 +53,33 @@ namespace TalnoRex.ViewModel.Converter
         /// The key is the enum name, e.g. "Monday"; the label is the "DaysMonday" resource if
         /// found, otherwise the key "DaysMonday" itself.
         /// </summary>
-        private static KeyValue ConvertLocationVoToKeyValue(DayOfWeek location)
+        private static KeyValue ConvertDayOfWeekToKeyValue(DayOfWeek day)
         {
-            if (!HashMap.ContainsKey(location.ToString()))
-                HashMap.Add(location.ToString(), location);
-            var id = "Days" + location;
+            if (!HashMap.ContainsKey(day.ToString()))
+                HashMap.Add(day.ToString(), day);
+            var label = "Days" + day;
             try
             {
                 // FindResource throws when the key is missing; the exception is swallowed and the
                 // resource key stays as the label.
-                id = string.Concat(Application.Current.FindResource(id));
+                label = string.Concat(Application.Current.FindResource(label));
             }
             catch (Exception)
             {
             }
             return new KeyValue
             {
-                Key = location.ToString(),
-                Value = id
+                Key = day.ToString(),
+                Value = label
             };
         }
-        private static DayOfWeek ConvertKeyValueToLocationVo(KeyValue keyValue)
+        private static DayOfWeek ConvertKeyValueToDayOfWeek(KeyValue keyValue)
         {
-            DayOfWeek location;
+            DayOfWeek day;
             // An unknown key leaves the default DayOfWeek, which is Sunday, not null.
-            HashMap.TryGetValue(keyValue.Key, out location);
+            HashMap.TryGetValue(keyValue.Key, out day);
             
-            return location;
+            return day;
         }
     }
 }

@@ -33,10 +33,10 @@ namespace TalnoRex.ViewModel.Vo
         {
             var sb = new StringBuilder();
             
-            foreach (var propInfo in typeof(BugReportVo).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Select(item => item.Name).ToArray())
+            foreach (var propertyName in typeof(BugReportVo).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Select(item => item.Name).ToArray())
             {
 
-                sb.AppendLine(propInfo + ": " +typeof(BugReportVo).GetProperty(propInfo).GetValue(this,null));
+                sb.AppendLine(propertyName + ": " +typeof(BugReportVo).GetProperty(propertyName).GetValue(this,null));
             
             }
          

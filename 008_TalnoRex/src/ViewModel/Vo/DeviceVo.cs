@@ -33,9 +33,9 @@ namespace TalnoRex.ViewModel.Vo
         public DeviceVo GetClone()
         {
             var deviceNew = new DeviceVo();
-            foreach (var propInfo in typeof(DeviceVo).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Select(item => item.Name).ToArray())
+            foreach (var propertyName in typeof(DeviceVo).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Select(item => item.Name).ToArray())
             {
-                typeof(DeviceVo).GetProperty(propInfo).SetValue(deviceNew, typeof(DeviceVo).GetProperty(propInfo).GetValue(this, null), null);
+                typeof(DeviceVo).GetProperty(propertyName).SetValue(deviceNew, typeof(DeviceVo).GetProperty(propertyName).GetValue(this, null), null);
             }
             deviceNew._logicalDisk = _logicalDisk?.GetClone();
             return deviceNew;
